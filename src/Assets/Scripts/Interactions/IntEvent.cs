@@ -1,0 +1,8 @@
+using UnityEngine.Events;
+using System;
+
+namespace FireworksMania.Interactions
+{
+    [Serializable]
+    public class IntEvent : UnityEvent<int> { }
+}

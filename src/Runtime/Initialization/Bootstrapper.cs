@@ -1,0 +1,36 @@
+using System;
+using DarkTonic.MasterAudio;
+using QFSW.QC;
+using UnityEngine;
+
+namespace FireworksMania.Initialization
+{
+    public class Bootstrapper : MonoBehaviour
+    {
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+        public static void LoadMain()
+        {
+            Debug.Log($"GameVersion: {Application.version}");
+            InitializePrefab("Prefabs/Bootstrapper");
+            InitializePrefab("Prefabs/MasterAudio");
+            InitializePrefab("Prefabs/QuantumConsoleVariantPrefab",
+                console =>
+                {
+                    var q = console.GetComponent<QuantumConsole>();
+                    q.Deactivate();
+                });
+            InitializePrefab("Prefabs/ModManager");
+        }
+
+        private static void InitializePrefab(string prefabResourcePath, Action<GameObject> onComplete = null)
+        {
+            var obj = Instantiate(Resources.Load(prefabResourcePath)) as GameObject;
+            if (obj == null)
+            {
+                throw new UnityException($"Unable to instantiate '{prefabResourcePath}'");
+            }
+            DontDestroyOnLoad(obj);
+            onComplete?.Invoke(obj);
+        }
+    }
+}
