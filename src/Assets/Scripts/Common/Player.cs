@@ -5,6 +5,7 @@ using FireworksMania.Core.Messaging;
 using FireworksMania.Core;
 using UnityEngine;
 using UnityStandardAssets.Characters.FirstPerson;
+using Messenger = FireworksMania.Core.Messaging.Messenger;
 
 namespace FireworksMania.Common
 {

@@ -15,6 +15,7 @@ using FireworksMania.Modding;
 using FireworksMania.Core.Messaging;
 
 using Unity.Services.Analytics;
+using Messenger = FireworksMania.Core.Messaging.Messenger;
 
 namespace FireworksMania.Common
 {

@@ -51,7 +51,7 @@ namespace FireworksMania.Modding
         {
             foreach(var modId in LocalUser.SubscribedModIds)
             {
-                ModManager.UninstallMod(modId, result => {});
+                ModIO.ModManager.UninstallMod(modId, result => {});
             }
 
             LocalUser.EnabledModIds.Clear();

@@ -1,0 +1,8 @@
+namespace FireworksMania.Interactions
+{
+    public enum UnlockTypes
+    {
+        Temporarily,
+        Permanent
+    }
+}

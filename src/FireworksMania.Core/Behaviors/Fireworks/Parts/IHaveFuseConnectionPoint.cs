@@ -1,0 +1,7 @@
+namespace FireworksMania.Core.Behaviors.Fireworks.Parts
+{
+    public interface IHaveFuseConnectionPoint
+    {
+        IFuseConnectionPoint ConnectionPoint { get; }
+    }
+}

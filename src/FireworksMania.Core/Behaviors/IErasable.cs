@@ -1,0 +1,7 @@
+namespace FireworksMania.Core.Behaviors
+{
+    public interface IErasable
+    {
+        void Erase();
+    }
+}

@@ -1,0 +1,11 @@
+namespace FireworksMania.Core.Definitions
+{
+    public enum WeatherPresetType
+    {
+        Clear_Sky,
+        Cloudy,
+        Foggy,
+        Rain,
+        Snow
+    }
+}

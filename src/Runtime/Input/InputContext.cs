@@ -1,0 +1,11 @@
+namespace FireworksMania.Input
+{
+    public enum InputContext
+    {
+        GamePlay,
+        GameMenu,
+        GameInventory,
+        GameToolMenu,
+        TextInput
+    }
+}

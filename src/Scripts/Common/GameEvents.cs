@@ -1,0 +1,7 @@
+namespace FireworksMania.Assets.FireworksMania.Scripts.Common
+{
+    public enum GameEvents
+    {
+        None
+    }
+}

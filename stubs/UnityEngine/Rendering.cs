@@ -1,0 +1,333 @@
+// Stand-in for Unity's rendering: renderers, materials, camera projection, lights, particles and curves as plain state.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        [SerializeField] private Material[] _sharedMaterials = new Material[0];
+        [NonSerialized] private bool _instanced;
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+        public Material sharedMaterial
+        {
+            get => _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null;
+            set => _sharedMaterials = new[] { value };
+        }
+        public Material[] sharedMaterials { get => (Material[])_sharedMaterials.Clone(); set => _sharedMaterials = (Material[])(value ?? new Material[0]).Clone(); }
+        public Material material
+        {
+            get => materials.Length > 0 ? _sharedMaterials[0] : null;
+            set
+            {
+                sharedMaterial = value;
+                _instanced = true;
+            }
+        }
+        public Material[] materials
+        {
+            get
+            {
+                if (!_instanced)
+                {
+                    _instanced = true;
+                    for (var i = 0; i < _sharedMaterials.Length; i++)
+                    {
+                        if (_sharedMaterials[i] != null) _sharedMaterials[i] = new Material(_sharedMaterials[i]) { name = _sharedMaterials[i].name + " (Instance)" };
+                    }
+                }
+                return sharedMaterials;
+            }
+            set
+            {
+                sharedMaterials = value;
+                _instanced = true;
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+    public class ParticleSystemRenderer : Renderer { }
+    public class MeshFilter : Component { }
+
+    public class LineRenderer : Renderer
+    {
+        [SerializeField] private Vector3[] _positions = new Vector3[0];
+        public float startWidth = 1f;
+        public float endWidth = 1f;
+        public bool useWorldSpace = true;
+        public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, Math.Max(0, value)); }
+        public void SetPosition(int index, Vector3 position) => _positions[index] = position;
+        public Vector3 GetPosition(int index) => _positions[index];
+        public void SetPositions(Vector3[] positions) => Array.Copy(positions, _positions, Math.Min(positions.Length, _positions.Length));
+    }
+
+    public class Shader : Object
+    {
+        private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
+        public static int PropertyToID(string name)
+        {
+            lock (_ids)
+            {
+                if (!_ids.TryGetValue(name, out var id)) _ids[name] = id = _ids.Count + 1;
+                return id;
+            }
+        }
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    public class Material : Object
+    {
+        [NonSerialized] private Dictionary<int, Vector2> _offsets = new Dictionary<int, Vector2>();
+        public Shader shader;
+        public Color color = Color.white;
+        public bool enableInstancing;
+        public Texture mainTexture;
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source)
+        {
+            name = source.name;
+            shader = source.shader;
+            color = source.color;
+            enableInstancing = source.enableInstancing;
+            mainTexture = source.mainTexture;
+            _offsets = new Dictionary<int, Vector2>(source._offsets);
+        }
+        public void SetTextureOffset(int nameID, Vector2 value) => _offsets[nameID] = value;
+        public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
+        public Vector2 GetTextureOffset(int nameID) => _offsets.TryGetValue(nameID, out var v) ? v : Vector2.zero;
+        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
+    }
+
+    public class Texture : Object
+    {
+        public int width;
+        public int height;
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
+    }
+
+    public class Light : Behaviour
+    {
+        public float intensity = 1f;
+        public Color color = Color.white;
+        public float range = 10f;
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView = 60f;
+        public float aspect = 16f / 9f;
+        public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
+        public static Camera main
+        {
+            get
+            {
+                foreach (var camera in FindObjectsOfType<Camera>())
+                {
+                    if (camera.isActiveAndEnabled) return camera;
+                }
+                return null;
+            }
+        }
+        private Vector3 ViewDirection(Vector3 viewport)
+        {
+            var h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return new Vector3((viewport.x * 2f - 1f) * h * aspect, (viewport.y * 2f - 1f) * h, 1f);
+        }
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            var local = ViewDirection(position);
+            return new Ray(transform.position + transform.rotation * (local * nearClipPlane), transform.rotation * local);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 position) => transform.position + transform.rotation * (ViewDirection(position) * position.z);
+    }
+
+    public class ParticleSystem : Component
+    {
+        private static readonly List<ParticleSystem> _timed = new List<ParticleSystem>();
+        [SerializeField] private bool _loop = true;
+        [SerializeField] private float _duration = 5f;
+        [SerializeField] private bool _externalForcesEnabled;
+        [SerializeField] private float _externalForcesMultiplier = 1f;
+        [SerializeField] private LayerMask _externalForcesInfluenceMask = ~0;
+        [NonSerialized] private float _time;
+        [NonSerialized] private bool _playing;
+        public bool isPlaying => _playing;
+        public bool isEmitting => _playing;
+        public ExternalForcesModule externalForces => new ExternalForcesModule(this);
+
+        static ParticleSystem()
+        {
+            Engine.Resetting += () => _timed.Clear();
+            Engine.Updated += Tick;
+        }
+
+        private static void Tick()
+        {
+            foreach (var system in _timed.ToArray())
+            {
+                if (system == null || !system.isPlaying)
+                {
+                    _timed.Remove(system);
+                    continue;
+                }
+                system._time += Time.deltaTime;
+                if (system._time >= system._duration) system.Stop(false);
+            }
+        }
+
+        public void Play(bool withChildren = true)
+        {
+            foreach (var system in Systems(withChildren))
+            {
+                system._playing = true;
+                system._time = 0f;
+                if (!system._loop && !_timed.Contains(system)) _timed.Add(system);
+            }
+        }
+
+        public void Stop(bool withChildren = true)
+        {
+            foreach (var system in Systems(withChildren))
+            {
+                system._playing = false;
+                _timed.Remove(system);
+            }
+        }
+
+        public bool IsAlive(bool withChildren = true)
+        {
+            foreach (var system in Systems(withChildren))
+            {
+                if (system.isPlaying) return true;
+            }
+            return false;
+        }
+
+        private ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+
+        public struct ExternalForcesModule
+        {
+            private readonly ParticleSystem _system;
+            internal ExternalForcesModule(ParticleSystem system) { _system = system; }
+            public bool enabled { get => _system._externalForcesEnabled; set => _system._externalForcesEnabled = value; }
+            public float multiplier { get => _system._externalForcesMultiplier; set => _system._externalForcesMultiplier = value; }
+            public LayerMask influenceMask { get => _system._externalForcesInfluenceMask; set => _system._externalForcesInfluenceMask = value; }
+        }
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        [SerializeField] private Keyframe[] _keys = new Keyframe[0];
+        public AnimationCurve() { }
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public Keyframe[] keys
+        {
+            get => (Keyframe[])_keys.Clone();
+            set
+            {
+                _keys = (Keyframe[])(value ?? new Keyframe[0]).Clone();
+                Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
+            }
+        }
+        public int length => _keys.Length;
+        public Keyframe this[int index] => _keys[index];
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+        public int AddKey(Keyframe key)
+        {
+            var list = new List<Keyframe>(_keys);
+            if (list.Exists(k => k.time == key.time)) return -1;
+            list.Add(key);
+            keys = list.ToArray();
+            return Array.FindIndex(_keys, k => k.time == key.time);
+        }
+        public float Evaluate(float time)
+        {
+            if (_keys.Length == 0) return 0f;
+            if (time <= _keys[0].time) return _keys[0].value;
+            for (var i = 1; i < _keys.Length; i++)
+            {
+                if (time <= _keys[i].time)
+                {
+                    var a = _keys[i - 1];
+                    var b = _keys[i];
+                    return Mathf.Lerp(a.value, b.value, (time - a.time) / (b.time - a.time));
+                }
+            }
+            return _keys[_keys.Length - 1].value;
+        }
+    }
+
+    [Serializable]
+    public struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+    }
+
+    [Serializable]
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+    }
+
+    [Serializable]
+    public class Gradient
+    {
+        public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+        {
+            this.colorKeys = colorKeys;
+            this.alphaKeys = alphaKeys;
+        }
+        public Color Evaluate(float time)
+        {
+            var c = Sample(colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, time, Color.white);
+            c.a = Sample(alphaKeys.Length, i => alphaKeys[i].time, i => new Color(0, 0, 0, alphaKeys[i].alpha), time, Color.white).a;
+            return c;
+        }
+        private static Color Sample(int count, Func<int, float> timeOf, Func<int, Color> valueOf, float time, Color fallback)
+        {
+            if (count == 0) return fallback;
+            if (time <= timeOf(0)) return valueOf(0);
+            for (var i = 1; i < count; i++)
+            {
+                if (time <= timeOf(i)) return Color.Lerp(valueOf(i - 1), valueOf(i), (time - timeOf(i - 1)) / Math.Max(timeOf(i) - timeOf(i - 1), 1e-6f));
+            }
+            return valueOf(count - 1);
+        }
+    }
+}
