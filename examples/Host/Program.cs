@@ -17,11 +17,17 @@ namespace FireworksMania.Host
     // from Resources, runs the [RuntimeInitializeOnLoadMethod]s, loads the first scene and runs the player loop.
     public static class Program
     {
+        private static AudioMixer _mixer;
+
         public static void Main(string[] args)
         {
             var dataPath = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "GameData");
             var seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : 3f;
             Start(dataPath);
+            Engine.RunFrames(1);
+            _mixer.GetFloat("MasterVolume", out var master);
+            _mixer.GetFloat("AmbientVolume", out var ambient);
+            Debug.Log($"Global settings applied: MasterVolume {master} dB, AmbientVolume {ambient} dB, vSync {QualitySettings.vSyncCount}, frame limit {Application.targetFrameRate}");
             Engine.RunSeconds(seconds);
             Debug.Log($"Active scene after {seconds} s: '{SceneManager.GetActiveScene().name}'");
             Engine.Quit();
@@ -30,6 +36,7 @@ namespace FireworksMania.Host
         public static void Start(string dataPath)
         {
             Engine.Reset(dataPath);
+            SceneManager.sceneLoaded += (scene, mode) => Debug.Log($"Scene loaded: '{scene.name}' ({mode})");
             RegisterPrefabs();
             Engine.RunInitializeOnLoadMethods(typeof(Bootstrapper).Assembly);
             SceneManager.LoadScene("Splash");
@@ -38,7 +45,8 @@ namespace FireworksMania.Host
         private static void RegisterPrefabs()
         {
             var bootstrapper = Engine.CreatePrefab("Bootstrapper");
-            bootstrapper.AddComponent<GlobalSettingsInitializer>().MasterAudioMixer = ScriptableObject.CreateInstance<AudioMixer>();
+            _mixer = ScriptableObject.CreateInstance<AudioMixer>();
+            bootstrapper.AddComponent<GlobalSettingsInitializer>().MasterAudioMixer = _mixer;
             bootstrapper.AddComponent<SteamManagerInitializer>();
             bootstrapper.AddComponent<UnityServiceInitializer>();
             bootstrapper.AddComponent<AntiCrackInitializer>();

@@ -29,6 +29,7 @@ namespace UnityEngine.SceneManagement
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
+        static SceneManager() => Engine.Resetting += () => { sceneLoaded = null; sceneUnloaded = null; };
         public static int sceneCount => Engine.Scenes.Count(s => s != Engine.DontDestroyScene);
 
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);

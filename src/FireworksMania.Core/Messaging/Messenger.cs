@@ -46,13 +46,6 @@ namespace FireworksMania.Core.Messaging
             // Listeners may add or remove listeners while we are broadcasting
             foreach (var listener in listeners.ToArray())
             {
-                // A destroyed listener would only throw MissingReferenceExceptions, so we drop it
-                if (listener.Target is UnityEngine.Object target && target == null)
-                {
-                    listeners.Remove(listener);
-                    continue;
-                }
-
                 try
                 {
                     ((Action<T>)listener).Invoke(message);
