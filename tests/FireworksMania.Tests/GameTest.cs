@@ -28,6 +28,7 @@ namespace FireworksMania.Tests
         protected GameTest()
         {
             Engine.Reset(DataPath);
+            GlobalSettings.ApplyGlobalSettingsToCoreSettings();
             foreach (var type in StaticHolders)
             {
                 foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
