@@ -51,7 +51,9 @@ namespace FireworksMania.Host
             bootstrapper.AddComponent<UnityServiceInitializer>();
             bootstrapper.AddComponent<AntiCrackInitializer>();
             bootstrapper.AddComponent<SceneLoadingManager>();
-            bootstrapper.AddComponent<InputManager>();
+            var input = Engine.CreatePrefab("InputManager");
+            input.transform.SetParent(bootstrapper.transform, false);
+            input.AddComponent<InputManager>();
             Engine.RegisterResource("Prefabs/Bootstrapper", bootstrapper);
 
             var masterAudio = Engine.CreatePrefab("MasterAudio");

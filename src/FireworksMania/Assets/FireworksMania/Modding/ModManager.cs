@@ -174,7 +174,7 @@ namespace FireworksMania.Modding
             var fileWatcher = new FileSystemWatcher
             {
                 Path = rootDirectoryPath,
-                NotifyFilter = NotifyFilters.CreationTime | NotifyFilters.LastAccess | NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size,
+                NotifyFilter = NotifyFilters.CreationTime | NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Size,
                 Filter = "*.mod"
             };
 
