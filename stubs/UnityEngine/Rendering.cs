@@ -53,7 +53,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        [SerializeField] private Vector3[] _positions = new Vector3[0];
+        [SerializeField] private Vector3[] _positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
         public float startWidth = 1f;
         public float endWidth = 1f;
         public bool useWorldSpace = true;
