@@ -147,14 +147,14 @@ namespace FireworksMania.Persistance
         private void CreateBackup(string blueprintFilePath)
         {
             string backupFileName = "Backup_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss") + "_" + Path.GetFileName(blueprintFilePath);
-            string backupFolderPath = Path.GetDirectoryName(blueprintFilePath) + "\\Backups";
+            string backupFolderPath = Path.Combine(Path.GetDirectoryName(blueprintFilePath), "Backups");
 
             if (!Directory.Exists(backupFolderPath))
             {
                 Directory.CreateDirectory(backupFolderPath);
             }
 
-            File.Copy(blueprintFilePath, backupFolderPath + "\\" + backupFileName);
+            File.Copy(blueprintFilePath, Path.Combine(backupFolderPath, backupFileName));
         }
 
         public async UniTask SaveAsAsync(string blueprintname, CancellationToken token)

@@ -90,7 +90,7 @@ namespace FireworksMania.Persistance
                 }
 
                 return type.Namespace == "System.Collections.Generic"
-                    && (assemblyName == "mscorlib" || assemblyName == "netstandard" || assemblyName == "System");
+                    && (assemblyName == "mscorlib" || assemblyName == "netstandard" || assemblyName == "System" || assemblyName == "System.Private.CoreLib");
             }
         }
     }
