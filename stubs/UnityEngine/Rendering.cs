@@ -165,11 +165,13 @@ namespace UnityEngine
         private static readonly List<ParticleSystem> _timed = new List<ParticleSystem>();
         [SerializeField] private bool _loop = true;
         [SerializeField] private float _duration = 5f;
+        [SerializeField] private float _startLifetime;
         [SerializeField] private bool _externalForcesEnabled;
         [SerializeField] private float _externalForcesMultiplier = 1f;
         [SerializeField] private LayerMask _externalForcesInfluenceMask = ~0;
         [NonSerialized] private float _time;
         [NonSerialized] private bool _playing;
+        [NonSerialized] private float _aliveUntil;
         public bool isPlaying => _playing;
         public bool isEmitting => _playing;
         public ExternalForcesModule externalForces => new ExternalForcesModule(this);
@@ -208,6 +210,7 @@ namespace UnityEngine
         {
             foreach (var system in Systems(withChildren))
             {
+                if (system._playing) system._aliveUntil = Time.time + system._startLifetime;
                 system._playing = false;
                 _timed.Remove(system);
             }
@@ -217,7 +220,7 @@ namespace UnityEngine
         {
             foreach (var system in Systems(withChildren))
             {
-                if (system.isPlaying) return true;
+                if (system.isPlaying || Time.time < system._aliveUntil) return true;
             }
             return false;
         }
