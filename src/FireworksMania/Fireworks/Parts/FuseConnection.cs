@@ -10,29 +10,21 @@ namespace FireworksMania.Fireworks.Parts
     [RequireComponent(typeof(LineRenderer))]
     public class FuseConnection : MonoBehaviour
     {
-        [SerializeField, Tooltip("Optional effect following the flame along the connection")]
-        private Transform _flameEffect;
-
         private LineRenderer _lineRenderer;
         private FuseConnectionMetadata _type;
         private Fuse _burnFromFuse;
         private Fuse _burnToFuse;
         private float _burnedDistance;
         private bool _isSetup;
+        private bool _isBurning;
 
         public Fuse FuseA { get; private set; }
         public Fuse FuseB { get; private set; }
-        public bool IsBurning { get; private set; }
 
         private void Awake()
         {
             _lineRenderer = GetComponent<LineRenderer>();
             _lineRenderer.positionCount = 2;
-
-            if (_flameEffect != null)
-            {
-                _flameEffect.gameObject.SetActive(false);
-            }
         }
 
         public void SetupConnection(Fuse fuseA, Fuse fuseB, FuseConnectionMetadata type)
@@ -58,20 +50,15 @@ namespace FireworksMania.Fireworks.Parts
 
         private void OnFuseIgnited(Fuse ignitedFuse)
         {
-            if (IsBurning)
+            if (_isBurning)
             {
                 return;
             }
 
-            IsBurning = true;
+            _isBurning = true;
             _burnFromFuse = ignitedFuse;
             _burnToFuse = ignitedFuse == FuseA ? FuseB : FuseA;
             _burnedDistance = 0f;
-
-            if (_flameEffect != null)
-            {
-                _flameEffect.gameObject.SetActive(true);
-            }
         }
 
         private void Update()
@@ -87,7 +74,7 @@ namespace FireworksMania.Fireworks.Parts
                 return;
             }
 
-            if (!IsBurning)
+            if (!_isBurning)
             {
                 return;
             }
@@ -111,18 +98,13 @@ namespace FireworksMania.Fireworks.Parts
 
         private void UpdateLine()
         {
-            var from = GetPosition(IsBurning ? _burnFromFuse : FuseA);
-            var to = GetPosition(IsBurning ? _burnToFuse : FuseB);
+            var from = GetPosition(_isBurning ? _burnFromFuse : FuseA);
+            var to = GetPosition(_isBurning ? _burnToFuse : FuseB);
 
-            if (IsBurning)
+            if (_isBurning)
             {
                 var length = GetLength();
                 from = length > 0f ? Vector3.Lerp(from, to, Mathf.Clamp01(_burnedDistance / length)) : to;
-
-                if (_flameEffect != null)
-                {
-                    _flameEffect.position = from;
-                }
             }
 
             _lineRenderer.SetPosition(0, from);

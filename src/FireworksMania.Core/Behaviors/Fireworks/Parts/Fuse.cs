@@ -21,7 +21,6 @@ namespace FireworksMania.Core.Behaviors.Fireworks.Parts
 
         public bool IsIgnited { get; private set; }
         public bool IsUsed { get; private set; }
-        public float FuseTime => _fuseTime;
         public bool Enabled => enabled;
         public Transform IgnitePositionTransform => _ignitePositionTransform != null ? _ignitePositionTransform : transform;
 
