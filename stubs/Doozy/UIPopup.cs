@@ -120,7 +120,6 @@ namespace Doozy.Engine.UI
             UnityEngine.Engine.Resetting += () => s_queue.Clear();
         }
 
-        public static IReadOnlyList<UIPopup> PopupQueue => s_queue;
 
         public static UIPopup GetPopup(string popupName)
         {

@@ -8,7 +8,6 @@ namespace Doozy.Engine.UI
     public class UIView : MonoBehaviour
     {
         public bool IsVisible { get; private set; } = true;
-        public bool IsHidden => !IsVisible;
 
         public void Show(bool instant = false)
         {
@@ -34,7 +33,6 @@ namespace Doozy.Engine.UI
             UnityEngine.Engine.Resetting += () => s_selected = null;
         }
 
-        public bool IsSelected => s_selected != null && s_selected == this;
 
         public void SelectButton()
         {

@@ -136,7 +136,6 @@ namespace DarkTonic.MasterAudio
     [Serializable]
     public class GroupBus
     {
-        public string busName;
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Parameter)]

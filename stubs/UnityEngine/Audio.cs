@@ -27,7 +27,6 @@ namespace UnityEngine
         public float pitch = 1f;
         public bool loop;
         public bool playOnAwake = true;
-        public float spatialBlend;
         public float minDistance = 1f;
         public float maxDistance = 500f;
         public AudioRolloffMode rolloffMode;
@@ -40,7 +39,6 @@ namespace UnityEngine
             if (_customCurves == null || _customCurves.Length < 4) System.Array.Resize(ref _customCurves, 4);
             _customCurves[(int)type] = curve;
         }
-        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => _customCurves != null && _customCurves.Length > (int)type ? _customCurves[(int)type] : null;
         public void Play() => _playing = true;
         public void Stop() => _playing = false;
     }
@@ -61,6 +59,5 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer;
     }
 }

@@ -56,7 +56,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
         [NonSerialized] internal readonly List<Engine.InvokeEntry> _invokes = new List<Engine.InvokeEntry>();
 
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -94,7 +93,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => _invokes.RemoveAll(i => i.MethodName == methodName);
         public bool IsInvoking() => _invokes.Count > 0;
         public bool IsInvoking(string methodName) => _invokes.Any(i => i.MethodName == methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

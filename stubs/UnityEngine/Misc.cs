@@ -29,8 +29,6 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 }
 

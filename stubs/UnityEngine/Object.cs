@@ -6,7 +6,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -16,7 +15,6 @@ namespace UnityEngine
         [NonSerialized] private string _name = "";
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _instanceId;
         public override int GetHashCode() => _instanceId;
         public override string ToString() => $"{name} ({GetType().FullName})";
@@ -46,7 +44,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>(false).FirstOrDefault();

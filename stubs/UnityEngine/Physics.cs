@@ -11,7 +11,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds => WorldBounds();
         protected virtual Bounds LocalBox() => new Bounds(Vector3.zero, Vector3.one);
@@ -89,7 +88,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass = 1f;
-        public float drag;
         public bool isKinematic;
         public bool useGravity = true;
         public bool freezeRotation;

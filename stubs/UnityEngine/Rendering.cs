@@ -56,7 +56,6 @@ namespace UnityEngine
         [SerializeField] private Vector3[] _positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
         public float startWidth = 1f;
         public float endWidth = 1f;
-        public bool useWorldSpace = true;
         public int positionCount { get => _positions.Length; set => Array.Resize(ref _positions, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
         public Vector3 GetPosition(int index) => _positions[index];
@@ -135,7 +134,6 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float aspect = 16f / 9f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public static Camera main
         {
             get
@@ -311,11 +309,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
         public Color Evaluate(float time)
         {
             var c = Sample(colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, time, Color.white);

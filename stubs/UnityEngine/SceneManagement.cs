@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
         public string name => _data?.Name;
         public bool isLoaded => _data != null && _data.Loaded && Engine.Scenes.Contains(_data);
         public int handle => _data?.Handle ?? 0;
-        public int buildIndex => -1;
-        public int rootCount => _data?.Roots.Count ?? 0;
         public bool IsValid() => _data != null;
         public GameObject[] GetRootGameObjects() => _data?.Roots.Where(r => !r._destroyed).ToArray() ?? Array.Empty<GameObject>();
         internal Engine.SceneData Data => _data;
@@ -30,7 +28,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
         static SceneManager() => Engine.Resetting += () => { sceneLoaded = null; sceneUnloaded = null; };
-        public static int sceneCount => Engine.Scenes.Count(s => s != Engine.DontDestroyScene);
 
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
@@ -52,7 +49,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name) =>
             new Scene(Engine.Scenes.FirstOrDefault(s => s.Name == name && s != Engine.DontDestroyScene));
         public static Scene GetActiveScene() => new Scene(Engine.ActiveScene);
-        public static Scene GetSceneAt(int index) => new Scene(Engine.Scenes.Where(s => s != Engine.DontDestroyScene).ElementAt(index));
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded) return false;

@@ -35,19 +35,8 @@ namespace UnityEngine
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t._parent is not null) t = t._parent; return t; } }
         public int childCount => _children.Count;
-        public bool hasChanged { get; set; }
         public Transform GetChild(int index) => _children[index];
-        public int GetSiblingIndex() => _parent is null ? 0 : _parent._children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent is null) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public Transform Find(string n) => _children.FirstOrDefault(c => c.name == n);
-        public bool IsChildOf(Transform p) { for (var t = this; t is not null; t = t._parent) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() => _children.ToList().GetEnumerator();
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
@@ -57,10 +46,6 @@ namespace UnityEngine
             var local = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public void Translate(Vector3 translation) => position += rotation * translation;
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
@@ -108,10 +93,6 @@ namespace UnityEngine
             var isActive = go.IsLive && go.activeInHierarchy;
             if (!wasActive && isActive) Engine.Activate(go);
             else if (wasActive && !isActive) Engine.Deactivate(go);
-        }
-        public void DetachChildren()
-        {
-            foreach (var child in _children.ToArray()) child.SetParent(null, true);
         }
     }
 }

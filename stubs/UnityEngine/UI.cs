@@ -59,7 +59,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool _isOn = true;
         public ToggleEvent onValueChanged = new ToggleEvent();
         public bool isOn { get => _isOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
         private void Set(bool value, bool notify)
         {
             if (value == _isOn) return;
