@@ -10,10 +10,6 @@ namespace FireworksMania.Core.Behaviors
         private string _impactSound;
         [SerializeField, Tooltip("Impacts slower than this (m/s) make no sound")]
         private float _minimumImpactSpeed = 1f;
-        [SerializeField, Tooltip("Seconds before the next impact can make a sound")]
-        private float _cooldown = 0.1f;
-
-        private float _nextSoundTime;
 
         private void Start()
         {
@@ -33,12 +29,11 @@ namespace FireworksMania.Core.Behaviors
 
         public void PlaySingleImpactSound()
         {
-            if (string.IsNullOrEmpty(_impactSound) || Time.time < _nextSoundTime)
+            if (string.IsNullOrEmpty(_impactSound))
             {
                 return;
             }
 
-            _nextSoundTime = Time.time + _cooldown;
             Messenger.Broadcast(new MessengerEventPlaySound(_impactSound, transform));
         }
     }

@@ -23,8 +23,6 @@ namespace FireworksMania.Core.Behaviors
         public bool ShowInteractionUI => _showInteractionUI;
         public bool ShowHighlight => _showHighlight;
         public string CustomText => _customText;
-        public UnityEvent OnBeginUse => _onBeginUse;
-        public UnityEvent OnEndUse => _onEndUse;
 
         public void BeginUse()
         {
@@ -34,7 +32,7 @@ namespace FireworksMania.Core.Behaviors
             }
 
             IsInUse = true;
-            _onBeginUse?.Invoke();
+            _onBeginUse.Invoke();
         }
 
         public void EndUse()
@@ -45,7 +43,7 @@ namespace FireworksMania.Core.Behaviors
             }
 
             IsInUse = false;
-            _onEndUse?.Invoke();
+            _onEndUse.Invoke();
         }
 
         private void OnDisable()

@@ -16,11 +16,9 @@ namespace FireworksMania.Core.Persistence
         [SerializeField, Tooltip("Unique per instance, generated if empty")]
         private string _entityInstanceId;
 
-        private bool _isBeingDestroyed;
-
         public string EntityInstanceId => _entityInstanceId;
         public BaseEntityDefinition EntityDefinition => _entityDefinition;
-        public bool IsValidForSaving => _entityDefinition != null && !_isBeingDestroyed;
+        public bool IsValidForSaving => _entityDefinition != null;
 
         private void Awake()
         {
@@ -43,7 +41,6 @@ namespace FireworksMania.Core.Persistence
 
         private void OnDestroy()
         {
-            _isBeingDestroyed = true;
             Unregister();
         }
 
@@ -52,7 +49,7 @@ namespace FireworksMania.Core.Persistence
             return new SaveableEntityData
             {
                 EntityInstanceId = _entityInstanceId,
-                EntityDefinitionId = _entityDefinition != null ? _entityDefinition.Id : null,
+                EntityDefinitionId = _entityDefinition.Id,
                 Position = transform.position,
                 Rotation = transform.rotation,
                 Scale = transform.localScale
@@ -61,12 +58,6 @@ namespace FireworksMania.Core.Persistence
 
         public void RestoreState(SaveableEntityData data)
         {
-            if (data == null)
-            {
-                Debug.LogError("Missing data to restore", this);
-                return;
-            }
-
             if (!string.IsNullOrEmpty(data.EntityInstanceId) && data.EntityInstanceId != _entityInstanceId)
             {
                 Unregister();

@@ -9,10 +9,11 @@ namespace FireworksMania.Core.Behaviors.Fireworks
         [SerializeField]
         private Fuse _fuse;
 
+        private bool _isUsed;
+
         public event Action<BaseFireworkBehavior> OnDestroyed;
 
         public Fuse Fuse => _fuse;
-        public bool IsUsed { get; private set; }
 
         protected virtual void Start()
         {
@@ -27,12 +28,12 @@ namespace FireworksMania.Core.Behaviors.Fireworks
 
         private void OnFuseCompleted(Fuse fuse)
         {
-            if (IsUsed)
+            if (_isUsed)
             {
                 return;
             }
 
-            IsUsed = true;
+            _isUsed = true;
             OnUsed();
         }
 
