@@ -1,6 +1,5 @@
-// Stand-in for QFSW's Quantum Console: the console's open/closed state, its events and logged lines; scan rule types.
+// Stand-in for QFSW's Quantum Console: the console's open/closed state and its events, lines go to the log; scan rule types.
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -9,8 +8,6 @@ namespace QFSW.QC
     public class QuantumConsole : MonoBehaviour
     {
         public static QuantumConsole Instance { get; private set; }
-
-        private readonly List<string> _lines = new List<string>();
 
         public event Action OnActivate;
         public event Action OnDeactivate;
@@ -21,7 +18,6 @@ namespace QFSW.QC
         }
 
         public bool IsActive { get; private set; }
-        public IReadOnlyList<string> Lines => _lines;
 
         private void Awake()
         {
@@ -50,7 +46,7 @@ namespace QFSW.QC
 
         public void LogToConsole(string logText, bool newLine = true)
         {
-            _lines.Add(logText);
+            Debug.Log(logText);
         }
     }
 

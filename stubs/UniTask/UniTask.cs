@@ -16,7 +16,6 @@ namespace Cysharp.Threading.Tasks
     {
         private readonly Task _task;
         public UniTask(Task task) { _task = task; }
-        public static UniTask CompletedTask => new UniTask(Task.CompletedTask);
         public Task AsTask() => _task ?? Task.CompletedTask;
         public Awaiter GetAwaiter() => new Awaiter(AsTask().GetAwaiter());
 

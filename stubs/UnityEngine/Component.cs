@@ -15,17 +15,14 @@ namespace UnityEngine
         public Transform transform => _gameObject?.transform;
         public override string name { get => _gameObject?.name ?? ""; set { if (_gameObject != null) _gameObject.name = value; } }
         public string tag { get => _gameObject.tag; set => _gameObject.tag = value; }
-        public bool CompareTag(string t) => _gameObject.CompareTag(t);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName) => _gameObject.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => _gameObject.SendMessage(methodName, value);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => _gameObject.SendMessage(methodName, value, options);
@@ -89,10 +86,6 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => _invokes.Add(new Engine.InvokeEntry(methodName, Time.time + time, -1f));
         public void InvokeRepeating(string methodName, float time, float repeatRate) => _invokes.Add(new Engine.InvokeEntry(methodName, Time.time + time, repeatRate));
-        public void CancelInvoke() => _invokes.Clear();
-        public void CancelInvoke(string methodName) => _invokes.RemoveAll(i => i.MethodName == methodName);
-        public bool IsInvoking() => _invokes.Count > 0;
-        public bool IsInvoking(string methodName) => _invokes.Any(i => i.MethodName == methodName);
     }
 
     public class ScriptableObject : Object

@@ -102,13 +102,6 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly double _until;
-        public WaitForSecondsRealtime(float time) { _until = Engine.Now + time; }
-        public override bool keepWaiting => Engine.Now < _until - 1e-6;
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }

@@ -42,7 +42,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (_transform.parent is null || _transform.parent.gameObject.activeInHierarchy);
         public bool isStatic { get; set; }
@@ -81,7 +80,6 @@ namespace UnityEngine
         public T GetComponent<T>() => Alive().OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => Alive().FirstOrDefault(type.IsInstanceOfType);
         public Component GetComponent(string type) => Alive().FirstOrDefault(c => c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => Alive().OfType<T>().ToArray();
         public Component[] GetComponents(Type type) => Alive().Where(type.IsInstanceOfType).ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
@@ -101,12 +99,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var result = new List<T>();
-            for (var t = _transform; t != null; t = t.parent) result.AddRange(t.gameObject.GetComponents<T>());
-            return result.ToArray();
         }
         private static void Collect<T>(GameObject go, bool includeInactive, List<T> result)
         {

@@ -53,7 +53,6 @@ namespace UnityEngine.InputSystem
         }
 
         public T ReadValue<T>() where T : struct => enabled ? Convert<T>(_value) : default;
-        public bool IsPressed() => enabled && _inProgress;
 
         internal void Apply(object value)
         {
@@ -103,19 +102,11 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public IReadOnlyList<InputAction> actions => _actions;
         public bool enabled => _actions.Exists(a => a.enabled);
-        public InputAction this[string actionName] => FindAction(actionName, true);
 
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value)
         {
             var action = new InputAction(name, type) { actionMap = this };
             _actions.Add(action);
-            return action;
-        }
-
-        public InputAction FindAction(string actionName, bool throwIfNotFound = false)
-        {
-            var action = _actions.Find(a => string.Equals(a.name, actionName, StringComparison.OrdinalIgnoreCase));
-            if (action == null && throwIfNotFound) throw new ArgumentException($"No action '{actionName}' in map '{name}'");
             return action;
         }
 
@@ -145,7 +136,6 @@ namespace UnityEngine.InputSystem
         public static void Press(string path) => Set(path, 1f);
         public static void Release(string path) => Set(path, 0f);
         public static void Set(string path, object value) => _queue.Enqueue((path, value));
-        public static bool IsPressed(string path) => _state.TryGetValue(path, out var v) && !InputAction.IsDefault(v);
 
         internal static void Register(InputAction action) => _actions.Add(action);
         internal static void CheckInitialState(InputAction action) => _initialChecks.Add(action);

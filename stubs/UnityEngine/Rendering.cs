@@ -95,8 +95,6 @@ namespace UnityEngine
         }
         public void SetTextureOffset(int nameID, Vector2 value) => _offsets[nameID] = value;
         public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
-        public Vector2 GetTextureOffset(int nameID) => _offsets.TryGetValue(nameID, out var v) ? v : Vector2.zero;
-        public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
     }
 
     public class Texture : Object
@@ -240,9 +238,7 @@ namespace UnityEngine
     {
         public float time;
         public float value;
-        public float inTangent;
-        public float outTangent;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
+        public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
     [Serializable]
@@ -260,70 +256,10 @@ namespace UnityEngine
                 Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
             }
         }
-        public int length => _keys.Length;
-        public Keyframe this[int index] => _keys[index];
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            var list = new List<Keyframe>(_keys);
-            if (list.Exists(k => k.time == key.time)) return -1;
-            list.Add(key);
-            keys = list.ToArray();
-            return Array.FindIndex(_keys, k => k.time == key.time);
-        }
-        public float Evaluate(float time)
-        {
-            if (_keys.Length == 0) return 0f;
-            if (time <= _keys[0].time) return _keys[0].value;
-            for (var i = 1; i < _keys.Length; i++)
-            {
-                if (time <= _keys[i].time)
-                {
-                    var a = _keys[i - 1];
-                    var b = _keys[i];
-                    return Mathf.Lerp(a.value, b.value, (time - a.time) / (b.time - a.time));
-                }
-            }
-            return _keys[_keys.Length - 1].value;
-        }
-    }
-
-    [Serializable]
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
     [Serializable]
     public class Gradient
     {
-        public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        public Color Evaluate(float time)
-        {
-            var c = Sample(colorKeys.Length, i => colorKeys[i].time, i => colorKeys[i].color, time, Color.white);
-            c.a = Sample(alphaKeys.Length, i => alphaKeys[i].time, i => new Color(0, 0, 0, alphaKeys[i].alpha), time, Color.white).a;
-            return c;
-        }
-        private static Color Sample(int count, Func<int, float> timeOf, Func<int, Color> valueOf, float time, Color fallback)
-        {
-            if (count == 0) return fallback;
-            if (time <= timeOf(0)) return valueOf(0);
-            for (var i = 1; i < count; i++)
-            {
-                if (time <= timeOf(i)) return Color.Lerp(valueOf(i - 1), valueOf(i), (time - timeOf(i - 1)) / Math.Max(timeOf(i) - timeOf(i - 1), 1e-6f));
-            }
-            return valueOf(count - 1);
-        }
     }
 }

@@ -59,14 +59,11 @@ namespace TMPro
                 onValueChanged.Invoke(_value);
             }
         }
-        public void SetValueWithoutNotify(int input) => _value = _options.Count == 0 ? input : Mathf.Clamp(input, 0, _options.Count - 1);
         public void ClearOptions()
         {
             _options.Clear();
             _value = 0;
         }
-        public void AddOptions(List<OptionData> options) => _options.AddRange(options);
-        public void AddOptions(List<string> options) => options.ForEach(o => _options.Add(new OptionData(o)));
         public void RefreshShownValue() { }
     }
 }

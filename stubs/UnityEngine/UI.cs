@@ -38,18 +38,16 @@ namespace UnityEngine.UI
         [SerializeField] private bool _wholeNumbers;
         [SerializeField] private float _value;
         public SliderEvent onValueChanged = new SliderEvent();
-        public float minValue { get => _minValue; set { _minValue = value; Set(_value, true); } }
-        public float maxValue { get => _maxValue; set { _maxValue = value; Set(_value, true); } }
-        public bool wholeNumbers { get => _wholeNumbers; set { _wholeNumbers = value; Set(_value, true); } }
-        public float value { get => _value; set => Set(value, true); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-        private void Set(float input, bool notify)
+        public float minValue { get => _minValue; set { _minValue = value; Set(_value); } }
+        public float maxValue { get => _maxValue; set { _maxValue = value; Set(_value); } }
+        public float value { get => _value; set => Set(value); }
+        private void Set(float input)
         {
             var v = Mathf.Clamp(input, _minValue, _maxValue);
             if (_wholeNumbers) v = Mathf.Round(v);
             if (v == _value) return;
             _value = v;
-            if (notify) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
     }
 

@@ -65,12 +65,6 @@ namespace FireworksMania.Tests
             return go;
         }
 
-        private static void Tap(string key)
-        {
-            Keyboard.Release(key);
-            Keyboard.Press(key);
-        }
-
         private void AssertTooltips(bool shown)
         {
             Assert.Equal(new[] { "Tools", "Inventory" }, _tooltips.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
@@ -131,15 +125,12 @@ namespace FireworksMania.Tests
         {
             var huds = PlayerUI().GetComponents<Canvas>();
             Tap("UI/HideHUD");
-            Engine.RunFrames(1);
             Assert.All(huds, c => Assert.False(c.enabled));
             Tap("UI/HideHUD");
             Tap("UI/Console");
-            Engine.RunFrames(1);
             Assert.All(huds, c => Assert.True(c.enabled));
             Assert.Equal((true, InputContext.TextInput), (QuantumConsole.Instance.IsActive, InputManager.Instance.CurrentContext));
             Tap("UI/Console");
-            Engine.RunFrames(1);
             Assert.Equal((false, InputContext.GamePlay), (QuantumConsole.Instance.IsActive, InputManager.Instance.CurrentContext));
             InputManager.Instance.SetContext(InputContext.GameMenu);
             QuantumConsole.Instance.Activate();
@@ -158,8 +149,8 @@ namespace FireworksMania.Tests
             Engine.RunFrames(10);
             Assert.Equal((context, "Show" + menu), (InputManager.Instance.CurrentContext, GameEventMessage.SentEvents.Last()));
             AssertTooltips(false);
+            Keyboard.Release(key);
             if (pressAgain) Tap(key);
-            else Keyboard.Release(key);
             Engine.RunFrames(10);
             Assert.Equal((InputContext.GamePlay, "Hide" + menu), (InputManager.Instance.CurrentContext, GameEventMessage.SentEvents.Last()));
             AssertTooltips(true);

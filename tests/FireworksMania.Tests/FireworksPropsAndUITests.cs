@@ -20,13 +20,6 @@ namespace FireworksMania.Tests
 {
     public partial class FireworksPropsAndUITests : GameTest
     {
-        private static GameObject Child(string name, Transform parent)
-        {
-            var go = Build(name, parent);
-            go.SetActive(true);
-            return go;
-        }
-
         private static void Activate(GameObject go, int frames = 1)
         {
             go.SetActive(true);

@@ -7,6 +7,7 @@ using FireworksMania.Inventory;
 using FireworksMania.Persistance;
 using FireworksMania.ScriptableObjects;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -57,6 +58,30 @@ namespace FireworksMania.Tests
             go.SetActive(false);
             if (parent != null) go.transform.SetParent(parent, false);
             return go;
+        }
+
+        protected static GameObject Child(string name, Transform parent = null, float z = 0f)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = new Vector3(0f, 0f, z);
+            return go;
+        }
+
+        // One press of a key, as a player taps it: down for a frame, then up for a frame.
+        protected static void Tap(string key)
+        {
+            Keyboard.Press(key);
+            Engine.RunFrames(1);
+            Keyboard.Release(key);
+            Engine.RunFrames(1);
+        }
+
+        protected static List<object> Listen<T>(List<object> heard = null)
+        {
+            heard ??= new List<object>();
+            Core.Messaging.Messenger.AddListener<T>(m => heard.Add(m));
+            return heard;
         }
 
         protected static T Add<T>(GameObject go, params (string Field, object Value)[] fields) where T : Component

@@ -32,7 +32,7 @@ namespace FireworksMania.Tests
             var view = Add<UIView>(Build("View"));
             var progressor = Add<Progressor>(view.gameObject);
             Add<BlueprintLoadingUIManager>(view.gameObject, ("_progressor", progressor), ("_blueprintLoadingView", view),
-                ("_longerLoadingMessageText", Add<TextMeshProUGUI>(Child("Longer", view.gameObject))));
+                ("_longerLoadingMessageText", Add<TextMeshProUGUI>(Child("Longer", view.transform))));
             view.gameObject.SetActive(true);
             int begun = 0, ended = 0;
             BlueprintManager.OnBeginProgress += () => begun++;
@@ -165,14 +165,14 @@ namespace FireworksMania.Tests
         {
             new GameObject("InputManager").AddComponent<InputManager>();
             var popup = Engine.CreatePrefab("Ask");
-            Add<TMP_InputField>(Child("Name", popup));
-            Add<UIPopup>(popup).Data.Buttons.AddRange(new[] { Add<UIButton>(Child("Yes", popup)), Add<UIButton>(Child("No", popup)) });
+            Add<TMP_InputField>(Child("Name", popup.transform));
+            Add<UIPopup>(popup).Data.Buttons.AddRange(new[] { Add<UIButton>(Child("Yes", popup.transform)), Add<UIButton>(Child("No", popup.transform)) });
             UIPopupDatabase.Add("Ask", popup);
             var item = Engine.CreatePrefab("Item");
             Add<BlueprintListItemButton>(item, new[] { "_titleText", "_descriptionText", "_authorText", "_lastUpdatedText", "_gameVersionText", "_mapText" }
-                .Select(f => (f, (object)Add<TextMeshProUGUI>(Child(f, item)))).Append(("_highlightUI", Child("Highlight", item))).Append(("_button", Add<UIButton>(item))).ToArray());
+                .Select(f => (f, (object)Add<TextMeshProUGUI>(Child(f, item.transform)))).Append(("_highlightUI", Child("Highlight", item.transform))).Append(("_button", Add<UIButton>(item))).ToArray());
             var go = Build("Page");
-            var list = Add<BlueprintFileList>(go, ("_blueprintItemsContainer", Child("Files", go)), ("_loadingIndicator", Child("Loading", go)),
+            var list = Add<BlueprintFileList>(go, ("_blueprintItemsContainer", Child("Files", go.transform)), ("_loadingIndicator", Child("Loading", go.transform)),
                 ("_blueprintListItemButtonPrefab", item.GetComponent<BlueprintListItemButton>()));
             var page = Add<BlueprintPageManager>(go, ("_blueprintFileList", list), ("_popupDeleteBlueprint", "Ask"), ("_popupClearFireworks", "Ask"),
                 ("_popupOverwriteBlueprint", "Ask"), ("_popupSaveAsBlueprintName", "Ask"));

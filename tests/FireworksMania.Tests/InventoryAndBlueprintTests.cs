@@ -59,7 +59,7 @@ namespace FireworksMania.Tests
             var page = Page(InventoryTypes.Default, _fireworks, _props);
             var unlocker = Unlocker(gold, type);
             var player = Player();
-            var spawnTool = Listen("MessengerEventSpawnToolActivate");
+            var spawnTool = Listen<MessengerEventSpawnToolActivate>();
             Engine.RunFrames(2);
             var slot = Slot(page.Grids[1]);
             var locked = Inspector.Get<GameObject>(slot, "_lockedVisual");
@@ -123,7 +123,7 @@ namespace FireworksMania.Tests
         {
             var popup = Engine.CreatePrefab("ItemUnlockedPopup");
             var data = Add<UIPopup>(popup).Data;
-            data.Labels.AddRange(new[] { Child("Title", popup), Child("Text", popup) });
+            data.Labels.AddRange(new[] { Child("Title", popup.transform), Child("Text", popup.transform) });
             data.Labels.ForEach(l => l.AddComponent<TextMeshProUGUI>());
             UIPopupDatabase.Add("ItemUnlockedPopup", popup);
             var go = Build("Inventory");
@@ -138,12 +138,12 @@ namespace FireworksMania.Tests
         private static (GameObject[] Grids, GameObject[] Tabs, GameObject Fallback) Page(InventoryTypes type, params EntityDefinitionType[] types)
         {
             var slot = Engine.CreatePrefab("Slot");
-            Add<InventoryItemSlotButton>(slot, ("_lockedLocalizedString", new LocalizedString("Locked!")), ("_itemIcon", Add<Image>(Child("Icon", slot))),
-                ("_lockedVisual", Child("Lock", slot)), ("_nameLabel", Add<TextMeshProUGUI>(Child("Name", slot))), ("_button", Add<UIButton>(slot)));
+            Add<InventoryItemSlotButton>(slot, ("_lockedLocalizedString", new LocalizedString("Locked!")), ("_itemIcon", Add<Image>(Child("Icon", slot.transform))),
+                ("_lockedVisual", Child("Lock", slot.transform)), ("_nameLabel", Add<TextMeshProUGUI>(Child("Name", slot.transform))), ("_button", Add<UIButton>(slot)));
             var go = Build(type + "Inventory");
-            var tabs = types.Select(t => Add<TabButton>(Child(t.Id + "Tab", go), ("_highlightUI", Child("Highlight", go)))).ToList();
-            var grids = types.Select(t => Child(t.Id + "Grid", go)).ToList();
-            var fallback = Child("NoItems", go);
+            var tabs = types.Select(t => Add<TabButton>(Child(t.Id + "Tab", go.transform), ("_highlightUI", Child("Highlight", go.transform)))).ToList();
+            var grids = types.Select(t => Child(t.Id + "Grid", go.transform)).ToList();
+            var fallback = Child("NoItems", go.transform);
             Add<InventoryPageManager>(go, ("_inventoryType", type), ("_fallbackMessageContainer", fallback), ("_inventoryItemSlotPrefab", slot.GetComponent<InventoryItemSlotButton>()),
                 ("_entityTypeGridCombinations", types.Select((t, i) => new EntityTypeGridCombi { EntityType = t, TabButton = tabs[i], Container = grids[i].AddComponent<GridLayoutGroup>() }).ToArray()));
             Add<TabGroup>(go, ("_tabButtons", tabs), ("_tabPages", grids));
@@ -158,8 +158,8 @@ namespace FireworksMania.Tests
         private static GameObject Unlocker(BaseInventoryEntityDefinition item, UnlockTypes type)
         {
             var go = Build("Unlocker");
-            Add<ItemUnlocker>(go, ("_entityToUnlock", item), ("_unlockType", type), ("_staticEffect", Add<ParticleSystem>(Child("Glow", go))),
-                ("_pickupEffect", Add<ParticleSystem>(Child("Burst", go), ("_loop", false), ("_duration", 1f))));
+            Add<ItemUnlocker>(go, ("_entityToUnlock", item), ("_unlockType", type), ("_staticEffect", Add<ParticleSystem>(Child("Glow", go.transform))),
+                ("_pickupEffect", Add<ParticleSystem>(Child("Burst", go.transform), ("_loop", false), ("_duration", 1f))));
             go.SetActive(true);
             return go;
         }
@@ -174,25 +174,10 @@ namespace FireworksMania.Tests
             return player;
         }
 
-        private static GameObject Child(string name, GameObject parent)
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
         private static System.Type Event(string name) => typeof(Player).Assembly.GetType("FireworksMania.Common." + name);
 
         private static void Broadcast(string type, params object[] args) => typeof(Messenger).GetMethod("Broadcast").MakeGenericMethod(Event(type))
             .Invoke(null, new[] { System.Activator.CreateInstance(Event(type), args) });
-
-        private static List<object> Listen(string type)
-        {
-            var heard = new List<object>();
-            var listener = System.Delegate.CreateDelegate(typeof(System.Action<>).MakeGenericType(Event(type)), heard, typeof(List<object>).GetMethod("Add"));
-            typeof(Messenger).GetMethod("AddListener").MakeGenericMethod(Event(type)).Invoke(null, new object[] { listener });
-            return heard;
-        }
 
         private static string ItemId(object message) => ((BaseEntityDefinition)message.GetType().GetProperty("Item").GetValue(message)).Id;
     }

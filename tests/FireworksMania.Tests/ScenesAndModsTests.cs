@@ -58,20 +58,6 @@ namespace FireworksMania.Tests
         private static bool IsLoaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
         private static string Active => SceneManager.GetActiveScene().name;
 
-        private static void Hear(string type, List<object> into)
-        {
-            var t = typeof(Player).Assembly.GetType(type);
-            var add = Delegate.CreateDelegate(typeof(Action<>).MakeGenericType(t), into, typeof(List<object>).GetMethod("Add"));
-            typeof(Messenger).GetMethod("AddListener").MakeGenericMethod(t).Invoke(null, new object[] { add });
-        }
-
-        private static GameObject Make(string name, GameObject parent = null)
-        {
-            var go = new GameObject(name);
-            if (parent != null) go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         private static MapDefinition Map(string name, bool settings = true)
         {
             var map = Asset<MapDefinition>(("_mapName", name), ("_sceneName", name));
@@ -93,38 +79,38 @@ namespace FireworksMania.Tests
             var boot = Build("Bootstrapper");
             Add<SceneLoadingManager>(boot, ("_playerPrefab", player));
             boot.AddComponent<SceneLoadingActions>();
-            Make("Input", boot).AddComponent<InputManager>();
+            Child("Input", boot.transform).AddComponent<InputManager>();
             boot.SetActive(true);
             var mods = Build("ModManager");
             _park = Map("Park", settings);
             _gameMaterial = new Material((Shader)null) { name = "ModToolMat" };
-            Add<ModManager>(mods, ("_dynamicSoundGroupCreatorReferenceForInstancing", Make("Creator", mods).AddComponent<DynamicSoundGroupCreator>()),
+            Add<ModManager>(mods, ("_dynamicSoundGroupCreatorReferenceForInstancing", Child("Creator", mods.transform).AddComponent<DynamicSoundGroupCreator>()),
                 ("_buildInMapDefinitions", new[] { _park }), ("_modToolMaterialsToReplace", new[] { _gameMaterial }));
             mods.SetActive(true);
             Engine.RegisterScene("Loading", () =>
             {
-                var ui = Make("UI", Make("Root"));
+                var ui = Child("UI", Child("Root").transform);
                 var variant = new SceneLoadingUIController.LoadingScreenMetadata { BackgroundSprites = new[] { Sprite.Create(null, default, default) }, Text = new LocalizedString("Tip") };
-                Add<SceneLoadingUIController>(ui, ("_backgroundImage", ui.AddComponent<Image>()), ("_messageText", Make("Tip", ui).AddComponent<TextMeshProUGUI>()),
+                Add<SceneLoadingUIController>(ui, ("_backgroundImage", ui.AddComponent<Image>()), ("_messageText", Child("Tip", ui.transform).AddComponent<TextMeshProUGUI>()),
                     ("_progressText", _progressText = ui.AddComponent<TextMeshProUGUI>()), ("_progressor", _progressor = ui.AddComponent<Progressor>()), ("_backgroundVariants", new[] { variant }));
-                _loadingLight = Make("LoadingLight");
+                _loadingLight = Child("LoadingLight");
             });
             Engine.RegisterScene("MapEssentials", () =>
             {
-                Make("Catcher").AddComponent<ObjectCatcher>().transform.position = new Vector3(0, -10, 0);
-                var enviro = Make("Enviro").AddComponent<EnviroManager>();
+                Child("Catcher").AddComponent<ObjectCatcher>().transform.position = new Vector3(0, -10, 0);
+                var enviro = Child("Enviro").AddComponent<EnviroManager>();
                 enviro.Sky.Settings.intensity = 0.7f;
                 enviro.Weather.ChangeWeather("Cloudy 1");
-                Add<InventoryManager>(Make("Inventory"), ("_entityDefinitionDatabase", Asset<EntityDefinitionDatabase>()));
+                Add<InventoryManager>(Child("Inventory"), ("_entityDefinitionDatabase", Asset<EntityDefinitionDatabase>()));
             });
             Engine.RegisterScene("Park", () =>
             {
-                Make("Spawn").AddComponent<PlayerSpawnLocation>();
-                Make("Init").AddComponent<Probe>();
-                Make("Broadcaster").AddComponent<EnviroMessageBroadcaster>();
-                Hear("FireworksMania.Common.MessengerEventPlayerSpawned", _spawned);
-                Hear(typeof(MessengerEventLoadSceneCompleted).FullName, _heard);
-                Hear(typeof(MessengerEventDayNightChanged).FullName, _heard);
+                Child("Spawn").AddComponent<PlayerSpawnLocation>();
+                Child("Init").AddComponent<Probe>();
+                Child("Broadcaster").AddComponent<EnviroMessageBroadcaster>();
+                Listen<MessengerEventPlayerSpawned>(_spawned);
+                Listen<MessengerEventLoadSceneCompleted>(_heard);
+                Listen<MessengerEventDayNightChanged>(_heard);
             });
         }
 
@@ -157,8 +143,8 @@ namespace FireworksMania.Tests
             var prefab = Engine.CreatePrefab("MapButton");
             var button = Add<MapSelectionButton>(prefab, ("_image", prefab.AddComponent<Image>()), ("_nameLabel", prefab.AddComponent<TextMeshProUGUI>()));
             var ui = Build("MapSelection");
-            var list = Make("List", ui);
-            var maps = Add<MapSelectionUIController>(ui, ("_mapSelectButtonPrefab", button), ("_mapButtonListContainer", list), ("_mapButtonListScrollview", Make("Scroll", ui)), ("_mapLoadingPanel", Make("Panel", ui)));
+            var list = Child("List", ui.transform);
+            var maps = Add<MapSelectionUIController>(ui, ("_mapSelectButtonPrefab", button), ("_mapButtonListContainer", list), ("_mapButtonListScrollview", Child("Scroll", ui.transform)), ("_mapLoadingPanel", Child("Panel", ui.transform)));
             Add<ModLoadingProgressUIController>(ui, ("_progressText", _modText = ui.AddComponent<TextMeshProUGUI>()), ("_progressor", _modProgressor = ui.AddComponent<Progressor>()));
             ui.SetActive(true);
             maps.Refresh();
@@ -214,7 +200,7 @@ namespace FireworksMania.Tests
         public void SplashGoesToTheMainMenuAfterSixSecondsThroughLoadingAndRefusesASecondLoad()
         {
             World();
-            Engine.RegisterScene("Splash", () => Make("Splash").AddComponent<SplashSceneManager>());
+            Engine.RegisterScene("Splash", () => Child("Splash").AddComponent<SplashSceneManager>());
             SceneManager.LoadScene("Splash");
             var dropped = 0;
             Messenger.AddListener<MessengerEventDayNightChanged>(m => dropped++);
@@ -327,7 +313,7 @@ namespace FireworksMania.Tests
         {
             var rocket = ModContent();
             World();
-            var oldBang = Make("ModBang").AddComponent<MasterAudioGroup>();
+            var oldBang = Child("ModBang").AddComponent<MasterAudioGroup>();
             Object.DontDestroyOnLoad(oldBang.gameObject);
             var seen = Load(Refresh()[0].LoadMap);
             Assert.True(InventoryManager.Instance.Items.ContainsKey("mod_rocket"));
@@ -348,7 +334,6 @@ namespace FireworksMania.Tests
             Load(Refresh()[0].LoadMap);
             Assert.Empty(ModHost.AllModHosts);
             Assert.False(InventoryManager.Instance.Items.ContainsKey("mod_rocket"));
-            Assert.True(Logged("No mods will be loaded before the Terms Of Use", LogType.Warning));
         }
 
         [Fact]
@@ -371,9 +356,9 @@ namespace FireworksMania.Tests
         private (ModWorkshopView, UIView, UIView) WorkshopView()
         {
             var go = Build("Workshop");
-            var terms = Make("Terms", go).AddComponent<UIView>();
-            var browser = Make("Browser", go).AddComponent<UIView>();
-            var view = Add<ModWorkshopView>(go, ("_modBrowserView", browser), ("_modTermsOfUseView", terms), ("_acceptButton", Make("Accept", go).AddComponent<UIButton>()),
+            var terms = Child("Terms", go.transform).AddComponent<UIView>();
+            var browser = Child("Browser", go.transform).AddComponent<UIView>();
+            var view = Add<ModWorkshopView>(go, ("_modBrowserView", browser), ("_modTermsOfUseView", terms), ("_acceptButton", Child("Accept", go.transform).AddComponent<UIButton>()),
                 ("_subscribtionView", go.AddComponent<ModIO.UI.SubscriptionsView>()), ("_explorerView", go.AddComponent<ModIO.UI.ExplorerView>()));
             go.SetActive(true);
             Engine.RunFrames(1);

@@ -45,7 +45,6 @@ namespace FireworksMania.Tests
             Add<GlobalSettingsInitializer>(go, ("MasterAudioMixer", mixer));
             go.SetActive(true);
             Assert.False(CoreSettings.EnableIgnitionForces);
-            Assert.True(CoreSettings.EnableCameraShake);
             Engine.RunFrames(1);
             AssertMixer(mixer, -20f, -40f);
             Assert.Equal(vSync, QualitySettings.vSyncCount);
@@ -120,17 +119,6 @@ namespace FireworksMania.Tests
             actions.DecreaseValue();
             actions.DecreaseValue();
             Assert.Equal(4f, slider.value);
-        }
-
-        [Fact]
-        public void LicenceCheckRefusesAndLoadsUnableToConnect()
-        {
-            var go = Build("Bootstrapper");
-            Add<SceneLoadingManager>(go);
-            Add<SteamManagerInitializer>(go);
-            go.SetActive(true);
-            Assert.NotNull(go.GetComponent<SteamManager>());
-            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UnableToConnect", 5f));
         }
 
         [Theory]

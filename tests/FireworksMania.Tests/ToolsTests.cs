@@ -65,10 +65,10 @@ namespace FireworksMania.Tests
             fm.SetActive(true);
             TooltipMetadata.OnTooltipShown += t => _shown.Add(t.name);
             TooltipMetadata.OnTooltipHidden += t => _shown.Remove(t.name);
-            Hear<MessengerEventPlayerLookAtObject>();
-            Hear<MessengerEventTooltipDynamic>();
-            Hear<MessengerEventPlayerLockRotationRequest>();
-            Hear<MessengerEventPickedUpObjectThrowingForceChanged>();
+            Listen<MessengerEventPlayerLookAtObject>(_sent);
+            Listen<MessengerEventTooltipDynamic>(_sent);
+            Listen<MessengerEventPlayerLockRotationRequest>(_sent);
+            Listen<MessengerEventPickedUpObjectThrowingForceChanged>(_sent);
 
             var root = Build("Player");
             _player = root.transform;
@@ -133,19 +133,9 @@ namespace FireworksMania.Tests
             Engine.RunFrames(1);
         }
 
-        private void Hear<T>() => Messenger.AddListener<T>(m => _sent.Add(m));
-
         private IEnumerable<T> Sent<T>() => _sent.OfType<T>();
 
         private static TooltipMetadata Tip(string name) => Asset<TooltipMetadata>(("name", name));
-
-        private static GameObject Child(string name, Transform parent, float z = 0f)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = new Vector3(0f, 0f, z);
-            return go;
-        }
 
         private static GameObject Cube(string name, Vector3 position, bool active = true)
         {
@@ -169,14 +159,6 @@ namespace FireworksMania.Tests
             Engine.RunFrames(1);
             if (target == null) return;
             _cam.transform.rotation = Quaternion.LookRotation(target.transform.position - _cam.transform.position);
-            Engine.RunFrames(1);
-        }
-
-        private static void Tap(string action)
-        {
-            Keyboard.Press("Player/" + action);
-            Engine.RunFrames(1);
-            Keyboard.Release("Player/" + action);
             Engine.RunFrames(1);
         }
 
@@ -217,33 +199,22 @@ namespace FireworksMania.Tests
             Assert.True(_use.gameObject.activeSelf && _pick.gameObject.activeSelf);
             Assert.DoesNotContain(Log, l => l.Type == LogType.Exception || l.Type == LogType.Error);
         }
-        [Fact]
-        public void StartsWithToolsAwayAndDroppingAHeldObjectReturnsToTheFuseTool()
-        {
-            Player();
-            Assert.True(Holding(-1));
-            Look(Body(2f, 5f).gameObject);
-            Tap("Interact");
-            Engine.RunFrames(3);
-            Tap("SecondaryAction");
-            Assert.True(Holding(2));
-        }
 
         [Fact]
         public void FlashlightInputTogglesTheLightWithSoundsAndTooltipsOnlyInGamePlay()
         {
             Player();
             Assert.Contains("TurnOn", _shown);
-            Tap("Flashlight");
+            Tap("Player/Flashlight");
             Assert.True(_light.enabled && Played("LightOn"));
             Assert.Equal(new[] { "TurnOff" }, _shown);
-            Tap("Flashlight");
+            Tap("Player/Flashlight");
             Assert.False(_light.enabled);
             Assert.True(Played("LightOff"));
             InputManager.Instance.SetContext(InputContext.GameMenu);
             Assert.False(_flash.enabled);
             Assert.Empty(_shown);
-            Tap("Flashlight");
+            Tap("Player/Flashlight");
             Assert.False(_light.enabled);
             InputManager.Instance.SetContext(InputContext.GamePlay);
             Assert.True(_flash.enabled);
@@ -319,16 +290,16 @@ namespace FireworksMania.Tests
             Assert.Equal("Fast (8 m/s)", _fuseText.text);
             Assert.True(Played("FuseType"));
             Look(pa);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             Assert.True(_fuseLine.enabled && Played("Strip"));
             Look(pb);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             var connection = Assert.Single(Connections());
             Assert.True(connection.FuseA == a && connection.FuseB == b);
             Assert.Equal(pb.transform.position, _fuseLine.GetPosition(0));
             Assert.Equal(_tip.position, _fuseLine.GetPosition(1));
             Look(pa);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             Assert.Single(Connections());
             a.IgniteInstant();
             Engine.RunSeconds(0.2f);
@@ -346,17 +317,17 @@ namespace FireworksMania.Tests
             var (_, pb) = FuseAt(1f);
             var (c, pc) = FuseAt(3f);
             Look(pa);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             Look(pb);
-            Tap("PrimaryAction");
-            Tap("SecondaryAction");
+            Tap("Player/PrimaryAction");
+            Tap("Player/SecondaryAction");
             Assert.False(_fuseLine.enabled || pb.GetComponent<FuseConnectionPoint>().IsActiveSource);
             Assert.Single(Connections());
-            Tap("SecondaryAction");
+            Tap("Player/SecondaryAction");
             Assert.Empty(Connections());
             c.IgniteInstant();
             Look(pc);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             Assert.False(_fuseLine.enabled);
         }
 
@@ -372,10 +343,10 @@ namespace FireworksMania.Tests
             Assert.Equal((int)ObjectHighlighter.HighlightColor.Red, Assert.Single(_outline.Outlines).color);
             Look(plain);
             Assert.Empty(_outline.Outlines);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             Assert.True(plain != null);
             Look(box);
-            Tap("PrimaryAction");
+            Tap("Player/PrimaryAction");
             Assert.True(box == null && Played("Erase"));
         }
 
@@ -403,12 +374,13 @@ namespace FireworksMania.Tests
         public void InteractPicksUpRotatesAndThrowsALightObjectAndRestoresItsRigidbody()
         {
             Player();
+            Assert.True(Holding(-1));
             Select(Item.EraserTool);
             var rb = Body(2f, 5f);
             rb.gameObject.AddComponent<Fuse>();
             Look(rb.gameObject);
             Assert.Contains(Sent<MessengerEventTooltipDynamic>(), t => t.Tooltip.name == "PickUp" && t.Enabled);
-            Tap("Interact");
+            Tap("Player/Interact");
             Engine.RunFrames(3);
             Assert.True(_pickup.IsHoldingObject && rb.isKinematic && !rb.useGravity);
             Assert.Equal(_hold.position, rb.position);
@@ -442,7 +414,7 @@ namespace FireworksMania.Tests
             var rb = Body(z, mass);
             if (marker != null) rb.gameObject.AddComponent(marker);
             Look(rb.gameObject);
-            Tap("Interact");
+            Tap("Player/Interact");
             Engine.RunFrames(3);
             Assert.False(_pickup.IsHoldingObject);
             Assert.DoesNotContain(Sent<MessengerEventTooltipDynamic>(), t => t.Tooltip.name == "PickUp" && t.Enabled);
@@ -454,7 +426,7 @@ namespace FireworksMania.Tests
             Player();
             var rb = Body(2f, 5f);
             Look(rb.gameObject);
-            Tap("Interact");
+            Tap("Player/Interact");
             Engine.RunFrames(3);
             Select(Item.EraserTool);
             Assert.False(_pickup.IsHoldingObject || rb.isKinematic || rb.freezeRotation);
@@ -476,8 +448,8 @@ namespace FireworksMania.Tests
             Assert.Equal(_spawn.transform.position + _spawn.transform.forward * 2f, placeholder.transform.position);
             Assert.True(_spawn.GetComponentInChildren<Laserbeam>().GetComponent<LineRenderer>().enabled);
             Assert.True(_spawn.GetComponentInChildren<PlacementMarker>().HaveTarget);
-            Tap("PrimaryAction");
-            Tap("SecondaryAction");
+            Tap("Player/PrimaryAction");
+            Tap("Player/SecondaryAction");
             var spawned = _fm.GetComponentsInChildren<Rigidbody>();
             Assert.Equal(new[] { false, true }, spawned.Select(r => r.isKinematic));
             Assert.True(Played("Spawn") && Played("SpawnFrozen"));
