@@ -91,11 +91,18 @@ namespace FireworksMania.Tests
         }
 
         [Fact]
-        public void RespawnerReplacesItsFireworkAfterTwoSeconds()
+        public void LitFireworkThrustsExplodesAndTheRespawnerReplacesItAfterTwoSeconds()
         {
+            Audio();
             var manager = Manager();
-            var prefab = Engine.CreatePrefab("Fountain");
+            var prefab = Engine.CreatePrefab("Rocket");
+            Add<Rigidbody>(prefab);
+            Add<Thruster>(Child("Thruster", prefab.transform), ("_thrustTime", 0.2f));
+            Add<ExplosionBehavior>(Child("Explosion", prefab.transform), ("_duration", 0.3f), ("_explosionSound", "Boom"));
             Add<BaseFireworkBehavior>(prefab, ("_fuse", Add<Fuse>(prefab, ("_fuseTime", 0.1f))));
+            var crate = Child("Crate").AddComponent<Rigidbody>();
+            crate.gameObject.AddComponent<BoxCollider>();
+            crate.transform.position = new Vector3(6, 0, 5);
             var go = Build("Respawner");
             go.transform.position = new Vector3(5, 0, 5);
             var effect = Child("Effect", go.transform);
@@ -105,10 +112,14 @@ namespace FireworksMania.Tests
             Assert.True(first.transform.position == go.transform.position && !effect.activeSelf);
             first.Fuse.IgniteInstant();
             Engine.RunSeconds(0.2f);
-            Assert.True(first == null && effect.activeSelf);
-            Engine.RunSeconds(1.7f);
+            Assert.True(first.GetComponentInChildren<Thruster>().IsThrusting && first.GetComponent<Rigidbody>().velocity.y > 0f);
+            Assert.True(Engine.RunUntil(() => MasterAudio.Played.Exists(p => p.Group == "Boom"), 0.3f));
+            Engine.RunFrames(1);
+            Assert.True(crate.velocity.magnitude > 0f && first != null);
+            Assert.True(Engine.RunUntil(() => first == null, 0.4f) && effect.activeSelf);
+            Engine.RunSeconds(1.9f);
             Assert.Null(manager.GetComponentInChildren<BaseFireworkBehavior>());
-            Engine.RunSeconds(0.4f);
+            Engine.RunSeconds(0.2f);
             Assert.True(manager.GetComponentInChildren<BaseFireworkBehavior>() != null && !effect.activeSelf);
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using Cysharp.Threading.Tasks;
 using FireworksMania.Core.Behaviors.Fireworks.Parts;
 using UnityEngine;
 
@@ -40,8 +42,28 @@ namespace FireworksMania.Core.Behaviors.Fireworks
         /// <summary>
         /// Invoked when the fuse has burned, the firework does its thing and is then removed
         /// </summary>
-        protected virtual void OnUsed()
+        protected virtual async void OnUsed()
         {
+            await UseAsync(this.GetCancellationTokenOnDestroy()).SuppressCancellationThrow();
+        }
+
+        private async UniTask UseAsync(CancellationToken token)
+        {
+            var thruster = GetComponentInChildren<Thruster>();
+            if (thruster != null)
+            {
+                thruster.Setup(GetComponent<Rigidbody>());
+                thruster.TurnOn();
+                await UniTask.WaitWhile(() => thruster.IsThrusting, cancellationToken: token);
+            }
+
+            var explosion = GetComponentInChildren<ExplosionBehavior>();
+            if (explosion != null)
+            {
+                explosion.Explode();
+                await UniTask.WaitWhile(() => explosion.IsExploding, cancellationToken: token);
+            }
+
             if (CoreSettings.AutoDespawnFireworks)
             {
                 Destroy(gameObject);
