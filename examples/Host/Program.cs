@@ -4,7 +4,6 @@ using System.IO;
 using DarkTonic.MasterAudio;
 using FireworksMania.Common;
 using FireworksMania.Initialization;
-using FireworksMania.Input;
 using FireworksMania.Modding;
 using QFSW.QC;
 using UnityEngine;
@@ -51,9 +50,6 @@ namespace FireworksMania.Host
             bootstrapper.AddComponent<UnityServiceInitializer>();
             bootstrapper.AddComponent<AntiCrackInitializer>();
             bootstrapper.AddComponent<SceneLoadingManager>();
-            var input = Engine.CreatePrefab("InputManager");
-            input.transform.SetParent(bootstrapper.transform, false);
-            input.AddComponent<InputManager>();
             Engine.RegisterResource("Prefabs/Bootstrapper", bootstrapper);
 
             var masterAudio = Engine.CreatePrefab("MasterAudio");

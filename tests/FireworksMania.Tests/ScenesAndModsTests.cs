@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using DarkTonic.MasterAudio;
+using Doozy.Engine;
 using Doozy.Engine.Progress;
 using Doozy.Engine.UI;
 using Enviro;
@@ -16,9 +17,11 @@ using FireworksMania.Core.Messaging;
 using FireworksMania.Input;
 using FireworksMania.Inventory;
 using FireworksMania.Modding;
+using FireworksMania.ScriptableObjects;
 using FireworksMania.ScriptableObjects.EntityDefinitions;
 using FireworksMania.UI;
 using ModIO;
+using QFSW.QC;
 using TMPro;
 using UMod;
 using Unity.Services.Analytics;
@@ -79,7 +82,7 @@ namespace FireworksMania.Tests
             var boot = Build("Bootstrapper");
             Add<SceneLoadingManager>(boot, ("_playerPrefab", player));
             boot.AddComponent<SceneLoadingActions>();
-            Child("Input", boot.transform).AddComponent<InputManager>();
+            boot.AddComponent<QuantumConsole>();
             boot.SetActive(true);
             var mods = Build("ModManager");
             _park = Map("Park", settings);
@@ -102,6 +105,10 @@ namespace FireworksMania.Tests
                 enviro.Sky.Settings.intensity = 0.7f;
                 enviro.Weather.ChangeWeather("Cloudy 1");
                 Add<InventoryManager>(Child("Inventory"), ("_entityDefinitionDatabase", Asset<EntityDefinitionDatabase>()));
+                Child("Input").AddComponent<InputManager>();
+                var hud = Child("PlayerUI");
+                Add<PlayerUIManager>(hud, ("_objectInfoView", hud.AddComponent<UIView>()), ("_throwingForceView", hud.AddComponent<UIView>()),
+                    ("_objectInfoLabel", hud.AddComponent<TextMeshProUGUI>()), ("ToolMenuToggleToolTip", Asset<TooltipMetadata>()), ("InventoryToggleToolTip", Asset<TooltipMetadata>()));
             });
             Engine.RegisterScene("Park", () =>
             {
@@ -256,10 +263,16 @@ namespace FireworksMania.Tests
             LoadPark();
             var actions = Object.FindObjectOfType<SceneLoadingActions>();
             var first = Object.FindObjectOfType<Player>();
+            GameEventMessage.SendEvent(PlayerUIManager.EventIds.ShowIngameMenu);
             Load(actions.RestartCurrentMap);
             Assert.Equal("Park", Active);
             Assert.False(first);
             Assert.Single(Object.FindObjectsOfType<Player>());
+            Tap("UI/Console");
+            Assert.True(QuantumConsole.Instance.IsActive);
+            Tap("UI/Console");
+            Tap("Player/Inventory");
+            Assert.Equal(InputContext.GameInventory, InputManager.Instance.CurrentContext);
             actions.LoadMainMenu();
             Assert.True(Engine.RunUntil(() => Active == "MainMenu" && !IsLoaded("Loading"), 5f));
             _loaded.Clear();
