@@ -1,4 +1,5 @@
-// Stand-in for Unity's physics: colliders with world bounds, raycasts and overlaps on them, rigidbody state (no simulation).
+// Stand-in for Unity's physics: colliders with world bounds, raycasts and overlaps on them, a character controller that stands on the
+// collider below, trigger enter/exit messages from bounds overlaps, rigidbody state (no simulation).
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +12,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
+        public bool isTrigger;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds => WorldBounds();
         protected virtual Bounds LocalBox() => new Bounds(Vector3.zero, Vector3.one);
@@ -74,13 +76,32 @@ namespace UnityEngine
         public float height = 2f;
         [NonSerialized] private Vector3 _velocity;
         public Vector3 velocity => _velocity;
-        public bool isGrounded => true;
-        public CollisionFlags collisionFlags => CollisionFlags.Below;
+        public bool isGrounded => (collisionFlags & CollisionFlags.Below) != 0;
+        public CollisionFlags collisionFlags { get; private set; }
         protected override Bounds LocalBox() => new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+
+        // A downward motion stops on the top of the highest collider that it would pass into.
         public CollisionFlags Move(Vector3 motion)
         {
+            var start = transform.position;
+            var bottom = bounds.min.y;
+            var toBottom = start.y - bottom;
+            collisionFlags = CollisionFlags.None;
             transform.position += motion;
-            _velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
+            if (motion.y < 0f)
+            {
+                foreach (var ground in Physics.Colliders(Physics.AllLayers))
+                {
+                    var top = ground.bounds.max.y;
+                    if (ground.isTrigger || ground.gameObject == gameObject || top > bottom + 1e-4f || top < transform.position.y - toBottom) continue;
+                    var below = ground.bounds;
+                    below.center = new Vector3(below.center.x, bounds.center.y, below.center.z);
+                    if (!below.Intersects(bounds)) continue;
+                    transform.position = new Vector3(transform.position.x, top + toBottom, transform.position.z);
+                    collisionFlags = CollisionFlags.Below;
+                }
+            }
+            _velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return collisionFlags;
         }
     }
@@ -152,6 +173,9 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        private static HashSet<(Collider Trigger, Collider Other)> _touching = new HashSet<(Collider, Collider)>();
+
+        static Physics() => Engine.Resetting += () => _touching.Clear();
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
@@ -200,7 +224,39 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        private static IEnumerable<Collider> Colliders(int layerMask)
+        // Run in each frame's fixed step: a trigger and another collider, one of them with a rigidbody or a character controller and not
+        // both on the same rigidbody, send OnTriggerEnter to both objects when their bounds begin to overlap and OnTriggerExit when they no longer do.
+        internal static void UpdateTriggers()
+        {
+            var colliders = new List<Collider>(Colliders(AllLayers));
+            var touching = new HashSet<(Collider, Collider)>();
+            foreach (var trigger in colliders.FindAll(c => c.isTrigger))
+            {
+                foreach (var other in colliders)
+                {
+                    if (other == trigger || touching.Contains((other, trigger)) || !Moves(trigger) && !Moves(other) || SameBody(trigger, other) || !trigger.bounds.Intersects(other.bounds)) continue;
+                    touching.Add((trigger, other));
+                }
+            }
+            var ended = new List<(Collider, Collider)>(_touching);
+            ended.RemoveAll(touching.Contains);
+            var begun = new List<(Collider, Collider)>(touching);
+            begun.RemoveAll(_touching.Contains);
+            _touching = touching;
+            ended.ForEach(pair => Send("OnTriggerExit", pair));
+            begun.ForEach(pair => Send("OnTriggerEnter", pair));
+        }
+
+        private static bool Moves(Collider collider) => collider.attachedRigidbody != null || collider is CharacterController;
+        private static bool SameBody(Collider a, Collider b) => a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody;
+
+        private static void Send(string message, (Collider A, Collider B) pair)
+        {
+            if (pair.A != null) pair.A.gameObject.SendMessage(message, pair.B, SendMessageOptions.DontRequireReceiver);
+            if (pair.B != null) pair.B.gameObject.SendMessage(message, pair.A, SendMessageOptions.DontRequireReceiver);
+        }
+
+        internal static IEnumerable<Collider> Colliders(int layerMask)
         {
             foreach (var collider in Object.FindObjectsOfType<Collider>())
             {

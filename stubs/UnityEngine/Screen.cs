@@ -1,4 +1,5 @@
 // Stand-in for Unity's Screen, QualitySettings and Cursor: settings holders; a fixed device resolution list and quality names.
+// Resolution, fullscreen mode and quality level are kept in PlayerPrefs, as the Unity player keeps them between starts.
 namespace UnityEngine
 {
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -23,22 +24,13 @@ namespace UnityEngine
             new Resolution { width = 2560, height = 1440, refreshRate = 60 },
         };
 
-        static Screen()
+        public static int width => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+        public static int height => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
+        public static FullScreenMode fullScreenMode
         {
-            Engine.Resetting += Reset;
-            Reset();
+            get => (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
+            set => PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)value);
         }
-
-        private static void Reset()
-        {
-            width = 1920;
-            height = 1080;
-            fullScreenMode = FullScreenMode.FullScreenWindow;
-        }
-
-        public static int width { get; private set; }
-        public static int height { get; private set; }
-        public static FullScreenMode fullScreenMode { get; set; }
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;
@@ -49,8 +41,8 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
-            Screen.width = width;
-            Screen.height = height;
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
             fullScreenMode = fullscreenMode;
         }
 
@@ -60,8 +52,6 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        private static int _level;
-
         static QualitySettings()
         {
             Engine.Resetting += Reset;
@@ -70,14 +60,13 @@ namespace UnityEngine
 
         private static void Reset()
         {
-            _level = 2;
             vSyncCount = 1;
         }
 
         public static string[] names => new[] { "Low", "Medium", "High", "Ultra" };
         public static int vSyncCount { get; set; }
-        public static int GetQualityLevel() => _level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => _level = Mathf.Clamp(index, 0, names.Length - 1);
+        public static int GetQualityLevel() => PlayerPrefs.GetInt("UnityGraphicsQuality", 2);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => PlayerPrefs.SetInt("UnityGraphicsQuality", Mathf.Clamp(index, 0, names.Length - 1));
     }
 
     public static class Cursor

@@ -130,6 +130,7 @@ namespace FireworksMania.Tests
         {
             var go = Build("Fire");
             var fire = Fire(go, 1f);
+            Add<SphereCollider>(go, ("isTrigger", true), ("radius", 1f));
             if (timeout) Add<FireTimeoutBehavior>(go, ("_timeOutInSeconds", 1.4f));
             go.SetActive(true);
             fire.IgniteFire();
@@ -140,13 +141,14 @@ namespace FireworksMania.Tests
             var fuse = Add<Fuse>(crate, ("_ignitionThreshold", 40f));
             var health = Add<DestructibleBehavior>(crate, ("_health", 150f));
             Add<FlammableBehavior>(crate, ("_flammableThreshold", 50f), ("_firePrefab", Fire(Engine.CreatePrefab("SmallFire"))));
+            Add<BoxCollider>(crate);
+            Add<Rigidbody>(crate);
             crate.SetActive(true);
-            go.SendMessage("OnTriggerEnter", crate.AddComponent<BoxCollider>());
             Engine.RunSeconds(1f);
             Assert.True(fuse.IsIgnited);
             Assert.Equal(50f, health.Health, 2);
             Assert.NotEmpty(crate.GetComponentsInChildren<FireBehavior>());
-            go.SendMessage("OnTriggerExit", crate.GetComponent<Collider>());
+            crate.transform.position = new Vector3(10f, 0f, 0f);
             Engine.RunSeconds(0.5f);
             Assert.Equal(50f, health.Health, 2);
             if (!timeout) fire.ExtinguishFire(false);
@@ -186,11 +188,13 @@ namespace FireworksMania.Tests
             var go = Build("Lamp");
             var light = Child("Light", go.transform);
             Add<LightSensorBehavior>(go, ("_timeOutInMilliseconds", 1000f), ("_turnOnSound", "On"), ("_turnOffSound", "Off"), ("_lights", new[] { light }));
+            Add<BoxCollider>(go, ("isTrigger", true), ("size", Vector3.one * 4f));
             Activate(go);
-            var visitor = new GameObject("Player").AddComponent<BoxCollider>();
-            go.SendMessage("OnTriggerEnter", visitor);
+            var visitor = new GameObject("Player").AddComponent<CharacterController>();
             Engine.RunSeconds(0.6f);
-            go.SendMessage("OnTriggerEnter", visitor);
+            visitor.transform.position = new Vector3(10f, 0f, 0f);
+            Engine.RunFrames(1);
+            visitor.transform.position = Vector3.zero;
             Engine.RunSeconds(0.6f);
             Assert.True(light.activeSelf);
             Assert.Equal(new[] { "On" }, MasterAudio.Played.Select(p => p.Group));

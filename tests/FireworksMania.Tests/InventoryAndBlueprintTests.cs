@@ -69,7 +69,7 @@ namespace FireworksMania.Tests
             Slot(page.Grids[0]).OnClick();
             Assert.Equal(new[] { "rocket" }, spawnTool.Select(ItemId));
 
-            unlocker.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+            player.transform.position = unlocker.transform.position;
             Engine.RunFrames(1);
             Assert.Equal((true, true, false, "gold name"), (slot.gameObject.activeSelf, page.Tabs[1].activeSelf, locked.activeSelf, Label(slot)));
             slot.OnClick();
@@ -158,6 +158,7 @@ namespace FireworksMania.Tests
         private static GameObject Unlocker(BaseInventoryEntityDefinition item, UnlockTypes type)
         {
             var go = Build("Unlocker");
+            Add<BoxCollider>(go, ("isTrigger", true));
             Add<ItemUnlocker>(go, ("_entityToUnlock", item), ("_unlockType", type), ("_staticEffect", Add<ParticleSystem>(Child("Glow", go.transform))),
                 ("_pickupEffect", Add<ParticleSystem>(Child("Burst", go.transform), ("_loop", false), ("_duration", 1f))));
             go.SetActive(true);
@@ -168,7 +169,8 @@ namespace FireworksMania.Tests
         {
             if (InputManager.Instance == null) new GameObject("InputManager").AddComponent<InputManager>();
             var go = Build("Player");
-            Add<CapsuleCollider>(go);
+            go.transform.position = new Vector3(0f, 0f, 5f);
+            Add<CharacterController>(go);
             var player = Add<Player>(go, ("_camera", Add<Camera>(go)));
             go.SetActive(true);
             return player;

@@ -104,6 +104,9 @@ namespace FireworksMania.Tests
             Engine.Reset(DataPath);
             Assert.Equal((2f, true, false, frameLimit), (GlobalSettings.LookSensitivity, GlobalSettings.MouseInvertYEnabled, GlobalSettings.EnableCameraShake, GlobalSettings.FrameRateLimit));
             Assert.Equal((0.1f, 0.01f), (GlobalSettings.MasterVolume, GlobalSettings.AmbientVolume));
+            ui = BuildSettingsScreen(mixer);
+            Engine.RunFrames(1);
+            Assert.Equal((quality, 0, false), (ui.QualityDropDown.value, ui.ResolutionDropDown.value, ui.FullscreenToggle.isOn));
         }
 
         [Fact]
@@ -274,27 +277,53 @@ namespace FireworksMania.Tests
             Assert.True(fallback.enabled);
         }
 
-        [Theory]
-        [InlineData("Player", true, true)]
-        [InlineData("Enviro", false, true)]
-        [InlineData("UseTool", true, true)]
-        [InlineData("Crate", true, false)]
-        public void ObjectCatcherReturnsThePlayerAndDestroysWhatFalls(string kind, bool collision, bool kept)
+        [Fact]
+        public void PlayerStandsOnTheGroundAndOneWhoWalksOffItsEdgeFallsIntoTheCatcherAndIsRespawned()
         {
             StartInput();
-            var start = new Vector3(0f, 5f, 0f);
-            var caught = kind == "Player" ? BuildPlayer(true, start).Player : Build(kind);
-            var collider = caught.GetComponent<Collider>() ?? Add<BoxCollider>(caught);
+            Catcher();
+            var spawn = Build("Spawn");
+            Add<PlayerSpawnLocation>(spawn);
+            spawn.SetActive(true);
+            var (player, _) = BuildPlayer(true, Vector3.zero);
+            Messenger.Broadcast(new MessengerEventLoadSceneCompleted("Map"));
+            Engine.RunSeconds(4f);
+            Assert.Equal(0f, player.transform.position.y, 3);
+            Keyboard.Set("Player/Movement", new Vector2(0f, 1f));
+            Assert.True(Engine.RunUntil(() => player.transform.position.y < -1f, 2f));
+            Keyboard.Set("Player/Movement", Vector2.zero);
+            Assert.True(Engine.RunUntil(() => player.transform.position == Vector3.zero, 3f));
+            Engine.RunSeconds(1f);
+            Assert.Equal(0f, player.transform.position.y, 3);
+        }
+
+        [Theory]
+        [InlineData("Enviro", true)]
+        [InlineData("UseTool", true)]
+        [InlineData("Crate", false)]
+        public void ObjectCatcherKeepsEnviroAndToolsAndDestroysWhatFalls(string kind, bool kept)
+        {
+            StartInput();
+            Catcher();
+            var caught = Build(kind);
+            Add<BoxCollider>(caught);
+            Add<Rigidbody>(caught);
             if (kind == "Enviro") Add<EnviroManager>(caught);
             if (kind == "UseTool") Add<UseTool>(caught);
-            caught.transform.position = new Vector3(3f, -100f, 0f);
+            caught.SetActive(true);
+            Engine.RunFrames(1);
+            caught.transform.position = new Vector3(3f, -25f, 0f);
+            Engine.RunFrames(2);
+            Assert.Equal(kept, caught != null);
+        }
+
+        private static void Catcher()
+        {
             var catcher = Build("ObjectCatcher");
+            catcher.transform.position = new Vector3(0f, -25f, 0f);
+            Add<BoxCollider>(catcher, ("isTrigger", true), ("size", new Vector3(1000f, 10f, 1000f)));
             Add<ObjectCatcher>(catcher);
             catcher.SetActive(true);
-            catcher.SendMessage(collision ? "OnCollisionEnter" : "OnTriggerEnter", collision ? new Collision(collider) : collider);
-            Engine.RunFrames(1);
-            Assert.Equal(kept, caught != null);
-            if (kind == "Player") Assert.True(Vector3.Distance(start, caught.transform.position) < 0.1f);
         }
 
         private static string B(bool value) => value ? "1" : "0";
@@ -332,6 +361,10 @@ namespace FireworksMania.Tests
 
         private static (GameObject Player, Transform Camera) BuildPlayer(bool withPlayer, Vector3 position)
         {
+            var ground = Build("Ground");
+            ground.transform.position = position - new Vector3(0f, 1.5f, 0f);
+            Add<BoxCollider>(ground, ("size", new Vector3(10f, 1f, 10f)));
+            ground.SetActive(true);
             var go = Build("Player");
             go.transform.position = position;
             var cameraObject = Build("Camera", go.transform);
