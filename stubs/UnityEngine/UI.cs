@@ -35,7 +35,6 @@ namespace UnityEngine.UI
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] private float _minValue;
         [SerializeField] private float _maxValue = 1f;
-        [SerializeField] private bool _wholeNumbers;
         [SerializeField] private float _value;
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue { get => _minValue; set { _minValue = value; Set(_value); } }
@@ -44,7 +43,6 @@ namespace UnityEngine.UI
         private void Set(float input)
         {
             var v = Mathf.Clamp(input, _minValue, _maxValue);
-            if (_wholeNumbers) v = Mathf.Round(v);
             if (v == _value) return;
             _value = v;
             onValueChanged.Invoke(v);
