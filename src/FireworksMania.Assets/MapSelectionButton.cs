@@ -32,6 +32,11 @@ namespace FireworksMania
                 _nameLabel.text = mapData.ModIoMod.ModProfile.name;
                 ModIO.ModManager.GetModLogo(mapData.ModIoMod.ModProfile, LogoSize.Original, texture2d =>
                 {
+                    if (_image == null)
+                    {
+                        return;
+                    }
+
                     _image.sprite = Sprite.Create(texture2d, new Rect(0f, 0f, texture2d.width, texture2d.height), new Vector2(0.5f, 0.5f));
                 }, webException => { Debug.LogError(webException); });
             }

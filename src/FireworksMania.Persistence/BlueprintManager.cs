@@ -75,24 +75,30 @@ namespace FireworksMania.Persistance
 
             _isBusy = true;
 
-            OnBeginProgress?.Invoke();
+            try
+            {
+                OnBeginProgress?.Invoke();
 
-            NotifyOnProgressChanged(0.01f, false);
-            await UniTask.Delay(450, false, PlayerLoopTiming.Update);
-            token.ThrowIfCancellationRequested();
-            var blueprintData = await _persistenceService.LoadFromFileAsync<SaveableBlueprintData>(blueprintFilePath, token);
+                NotifyOnProgressChanged(0.01f, false);
+                await UniTask.Delay(450, false, PlayerLoopTiming.Update);
+                token.ThrowIfCancellationRequested();
+                var blueprintData = await _persistenceService.LoadFromFileAsync<SaveableBlueprintData>(blueprintFilePath, token);
 
-            token.ThrowIfCancellationRequested();
-            await LoadBlueprintAsync(blueprintData, spawnEffectStartEndPositionTransform, token);
+                token.ThrowIfCancellationRequested();
+                await LoadBlueprintAsync(blueprintData, spawnEffectStartEndPositionTransform, token);
 
-            token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
 
-            NotifyOnProgressChanged(1f, false);
-            await UniTask.Delay(450, false, PlayerLoopTiming.Update);
-            token.ThrowIfCancellationRequested();
-            OnEndProgress?.Invoke();
+                NotifyOnProgressChanged(1f, false);
+                await UniTask.Delay(450, false, PlayerLoopTiming.Update);
+                token.ThrowIfCancellationRequested();
+            }
+            finally
+            {
+                OnEndProgress?.Invoke();
 
-            _isBusy = false;
+                _isBusy = false;
+            }
         }
 
         /// <summary>
@@ -136,7 +142,7 @@ namespace FireworksMania.Persistance
             finally
             {
                 NotifyOnProgressChanged(1f, false);
-                await UniTask.Delay(450, false, PlayerLoopTiming.Update, token);
+                await UniTask.Delay(450, false, PlayerLoopTiming.Update);
 
                 _isBusy = false;
 

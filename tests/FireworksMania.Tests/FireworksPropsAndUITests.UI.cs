@@ -118,6 +118,10 @@ namespace FireworksMania.Tests
             Assert.False(tip.IsShown);
             Messenger.Broadcast(new MessengerEventTooltipDynamic(use, null, true));
             Assert.True(tip.IsShown && !custom.gameObject.activeSelf);
+            Object.Destroy(go);
+            Engine.RunFrames(1);
+            Messenger.Broadcast(new MessengerEventPlayerLookAtObject(Add<ObjectInfo>(new GameObject("Rocket")).gameObject));
+            Assert.Equal("", label.text);
         }
 
         [Fact]

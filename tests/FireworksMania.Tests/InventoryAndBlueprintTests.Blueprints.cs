@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Threading;
 using Cysharp.Threading.Tasks;
 using Doozy.Engine.Progress;
 using Doozy.Engine.UI;
@@ -89,6 +90,25 @@ namespace FireworksMania.Tests
             page.LoadSelected();
             Engine.RunSeconds(5);
             Assert.Equal(A, Assert.Single(fireworks.GetComponentsInChildren<SaveableEntity>()).transform.position);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ACancelledSaveOrLoadEndsItsProgressAndTheNextSaveRuns(bool save)
+        {
+            var fireworks = Fireworks();
+            Spawn(A);
+            Run(Blueprints.SaveAsAsync("show", default));
+            var ended = 0;
+            BlueprintManager.OnEndProgress += () => ended++;
+            var cancel = new CancellationTokenSource();
+            _ = save ? Blueprints.SaveAsAsync("cancelled", cancel.Token) : Blueprints.LoadAndSpawnAsync(Saved("show"), fireworks.transform, cancel.Token);
+            Engine.RunFrames(2);
+            cancel.Cancel();
+            Assert.True(Engine.RunUntil(() => ended == 1, 5f));
+            Run(Blueprints.SaveAsAsync("next", default));
+            Assert.True(File.Exists(Saved("next")));
         }
 
         [Theory]

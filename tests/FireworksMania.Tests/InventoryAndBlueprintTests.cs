@@ -40,6 +40,7 @@ namespace FireworksMania.Tests
 
             InventoryManager.AddItemToQueue(Item("mod1", _fireworks));
             InventoryManager.AddItemToQueue(Item("mod2", _fireworks));
+            Add<InventoryManager>(new GameObject("Duplicate"), ("_entityDefinitionDatabase", db)).enabled = false;
             Engine.RunFrames(1);
             Assert.Equal(1, workshop.Grids[0].transform.childCount);
             Engine.RunFrames(1);

@@ -145,7 +145,7 @@ namespace FireworksMania.Tests
 
         private List<(string, float)> LoadPark() => Load(Button(new MapData(new BuildInMapData(_park))).LoadMap);
 
-        private MapSelectionButton[] Refresh()
+        private MapSelectionButton[] Refresh(bool closedWhileLoading = false)
         {
             var prefab = Engine.CreatePrefab("MapButton");
             var button = Add<MapSelectionButton>(prefab, ("_image", prefab.AddComponent<Image>()), ("_nameLabel", prefab.AddComponent<TextMeshProUGUI>()));
@@ -154,6 +154,13 @@ namespace FireworksMania.Tests
             var maps = Add<MapSelectionUIController>(ui, ("_mapSelectButtonPrefab", button), ("_mapButtonListContainer", list), ("_mapButtonListScrollview", Child("Scroll", ui.transform)), ("_mapLoadingPanel", Child("Panel", ui.transform)));
             Add<ModLoadingProgressUIController>(ui, ("_progressText", _modText = ui.AddComponent<TextMeshProUGUI>()), ("_progressor", _modProgressor = ui.AddComponent<Progressor>()));
             ui.SetActive(true);
+            if (closedWhileLoading)
+            {
+                maps.Refresh();
+                Engine.RunFrames(1);
+                ui.SetActive(false);
+                ui.SetActive(true);
+            }
             maps.Refresh();
             Assert.True(Engine.RunUntil(() => Inspector.Get<Coroutine>(maps, "_currentRunningCoroutine") == null, 10f));
             return list.GetComponentsInChildren<MapSelectionButton>(true);
@@ -293,13 +300,13 @@ namespace FireworksMania.Tests
         }
 
         [Theory]
-        [InlineData(false, "Park")]
-        [InlineData(true, "Park", "Workshop Map", "Local Map")]
-        public void MapSelectionListsBuiltInMapsAndOnceAcceptedWorkshopAndLocalMapMods(bool accepted, params string[] names)
+        [InlineData(false, false, "Park")]
+        [InlineData(true, true, "Park", "Workshop Map", "Local Map")]
+        public void MapSelectionListsBuiltInMapsAndOnceAcceptedWorkshopAndLocalMapMods(bool accepted, bool closedWhileLoading, params string[] names)
         {
             MapMods();
             World(accepted);
-            Assert.Equal(names, Refresh().Select(b => b.GetComponent<TMP_Text>().text));
+            Assert.Equal(names, Refresh(closedWhileLoading).Select(b => b.GetComponent<TMP_Text>().text));
             Assert.Equal(accepted, Logged("Checking for updates 'Workshop Map' (1.2)"));
             Assert.Equal(accepted, Logged("'Broken Map' as it is marked as a 'Map' and contains multiple .mod files", LogType.Warning));
             Assert.Equal(!accepted, Logged("No mods will be loaded before the Terms Of Use", LogType.Warning));

@@ -25,6 +25,11 @@ namespace FireworksMania
             }
         }
 
+        void OnDisable()
+        {
+            _currentRunningCoroutine = null;
+        }
+
         public void Refresh()
         {
             if (_currentRunningCoroutine != null)

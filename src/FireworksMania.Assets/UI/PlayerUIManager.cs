@@ -131,6 +131,9 @@ namespace FireworksMania.UI
 
         private void OnDestroy()
         {
+            Messenger.RemoveListener<MessengerEventPlayerLookAtObject>(UpdateObjectInfoView);
+            Messenger.RemoveListener<MessengerEventPickedUpObjectThrowingForceChanged>(PlayerUIManager_PickUpToolThrowingForceChanged);
+
             if (QuantumConsole.Instance != null)
             {
                 QuantumConsole.Instance.OnActivate -= QuantumConsole_OnActivate;

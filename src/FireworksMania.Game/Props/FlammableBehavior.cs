@@ -104,12 +104,14 @@ namespace FireworksMania.Props
 
         private IEnumerator StopActiveFires(int numberOfFiresToStop)
         {
+            List<FireBehavior> firesToStop = _currentActiveFires.GetRange(_currentActiveFires.Count - numberOfFiresToStop, numberOfFiresToStop);
+            _currentActiveFires.RemoveRange(_currentActiveFires.Count - numberOfFiresToStop, numberOfFiresToStop);
+            firesToStop.Reverse();
             for (int i = 0; i < numberOfFiresToStop; i++)
             {
-                FireBehavior fireToStop = _currentActiveFires.LastOrDefault();
+                FireBehavior fireToStop = firesToStop[i];
                 if (fireToStop != null)
                 {
-                    _currentActiveFires.Remove(fireToStop);
                     yield return fireToStop.ExtinguishFire(false);
                     DestroyIt.ObjectPool.Instance.PoolObject(fireToStop.gameObject);
                 }

@@ -147,17 +147,31 @@ namespace FireworksMania.Input
             };
 
             LookDeltaSensitivity = GlobalSettings.LookSensitivity;
-            GlobalSettings.OnLookSensitivityChanged += (float newSens) => { LookDeltaSensitivity = newSens; };
+            GlobalSettings.OnLookSensitivityChanged += GlobalSettings_OnLookSensitivityChanged;
             MouseInvertYModifier = GlobalSettings.MouseInvertYEnabled ? -1 : 1;
-            GlobalSettings.OnMouseInvertYEnabledChanged += (bool newValue) => { MouseInvertYModifier = newValue ? -1 : 1; };
+            GlobalSettings.OnMouseInvertYEnabledChanged += GlobalSettings_OnMouseInvertYEnabledChanged;
             Messenger.AddListener<MessengerEventChangeUIMode>(InputManager_ChangeUIMode);
 
             SetContext(InputContext.GamePlay);
         }
 
+        private void GlobalSettings_OnLookSensitivityChanged(float newSens)
+        {
+            LookDeltaSensitivity = newSens;
+        }
+
+        private void GlobalSettings_OnMouseInvertYEnabledChanged(bool newValue)
+        {
+            MouseInvertYModifier = newValue ? -1 : 1;
+        }
+
         private void OnDestroy()
         {
             Messenger.RemoveListener<MessengerEventChangeUIMode>(InputManager_ChangeUIMode);
+            GlobalSettings.OnLookSensitivityChanged -= GlobalSettings_OnLookSensitivityChanged;
+            GlobalSettings.OnMouseInvertYEnabledChanged -= GlobalSettings_OnMouseInvertYEnabledChanged;
+            _defaultControls.Player.Disable();
+            _defaultControls.UI.Disable();
         }
 
         public void SetContext(InputContext context)

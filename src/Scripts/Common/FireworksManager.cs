@@ -74,6 +74,8 @@ namespace FireworksMania.Common
         {
             Core.Messaging.Messenger.RemoveListener<MessengerEventApplyExplosionForce>(FireworksManager_ApplyExplosionForce);
             Core.Messaging.Messenger.RemoveListener<MessengerEventApplyIgnitableForce>(FireworksManager_ApplyIgnitableForce);
+            Messenger.RemoveListener<Core.Common.MessengerEventApplyExplosionForce>("ApplyExplosionForce", OnApplyExplosionForceLegacy);
+            Messenger.RemoveListener<Core.Common.MessengerEventApplyIgnitableForce>("ApplyIgnitableForce", OnApplyIgnitableForceLegacy);
         }
 
         [System.Obsolete]

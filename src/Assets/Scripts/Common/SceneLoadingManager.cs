@@ -87,6 +87,13 @@ namespace FireworksMania.Common
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += UnitySceneManager_sceneLoaded;
         }
 
+        private void OnDestroy()
+        {
+            Messenger.RemoveListener<MessengerEventLoadScene>(SceneLoadingManager_LoadScene);
+            Messenger.RemoveListener<MessengerEventLoadMap>(SceneLoadingManager_LoadModMap);
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= UnitySceneManager_sceneLoaded;
+        }
+
         private void OnApplicationQuit()
         {
             DarkTonic.MasterAudio.MasterAudio.StopEverything();

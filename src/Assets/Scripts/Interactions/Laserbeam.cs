@@ -146,7 +146,7 @@ namespace FireworksMania.Interactions
 
             for (int i = 0; i < _arcResolution - 1; i++)
             {
-                float t = (float)i / (float)_arcResolution;
+                float t = (float)i / (float)(_arcResolution - 1);
                 _inputPoints[i] = Vector3.Lerp(Vector3.Lerp(a, b, t), Vector3.Lerp(b, c, t), t);
             }
 

@@ -35,6 +35,11 @@ namespace FireworksMania.Interactions
             Messenger.AddListener<MessengerEventToolItemChanged>(OnToolItemChanged);
         }
 
+        private void OnDestroy()
+        {
+            Messenger.RemoveListener<MessengerEventToolItemChanged>(OnToolItemChanged);
+        }
+
         // Update is called once per frame
         void Update()
         {

@@ -234,6 +234,12 @@ namespace FireworksMania.Interactions
         public void Drop()
         {
             IsHoldingObject = false;
+            if (_pickUpCoroutine != null)
+            {
+                StopCoroutine(_pickUpCoroutine);
+                _pickUpCoroutine = null;
+            }
+
             if (_grabbedRigidbody != null)
             {
                 RestoreSettingsOnGrabbedRigidbody();
@@ -248,7 +254,7 @@ namespace FireworksMania.Interactions
         {
             _grabbedRigidbody.useGravity = _grabbedRigidbodyWasUsingGravity;
             _grabbedRigidbody.freezeRotation = false;
-            _grabbedRigidbody.isKinematic = false;
+            _grabbedRigidbody.isKinematic = _grabbedRigidbodyWasKinematic;
             _grabbedRigidbody.interpolation = _grabbedRigidbodyInitialInterpolationSetting;
             SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _grabbedRigidbodyOriginalLayerMaskInteger);
         }

@@ -31,6 +31,7 @@ namespace FireworksMania.Interactions
             _cursor.transform.SetParent(transform);
             _cursor.GetComponent<MeshRenderer>().material = _lineMaterial;
             Destroy(_cursor.GetComponent<Collider>());
+            _cursor.SetActive(false);
         }
 
         private void Update()
@@ -39,6 +40,7 @@ namespace FireworksMania.Interactions
             {
                 Vector3 endPosition = new Vector3(_targetTransform.position.x, 0, _targetTransform.position.z);
                 RaycastHit[] hits = Physics.RaycastAll(_targetTransform.position, Vector3.down, 10, _collisionLayers);
+                System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
                 for(int i = 0; i < hits.Length; i++)
                 {
                     if (hits[i].transform != _targetTransform)

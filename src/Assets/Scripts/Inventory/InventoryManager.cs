@@ -88,6 +88,11 @@ namespace FireworksMania.Inventory
 
         private void OnDestroy()
         {
+            if (_instance != this)
+            {
+                return;
+            }
+
             Messenger.RemoveListener<MessengerEventUnlockEntity>(UnlockEntityId);
 
             _entityDefinitionDatabase.Clear();
@@ -182,10 +187,9 @@ namespace FireworksMania.Inventory
                 default: throw new ArgumentOutOfRangeException($"Unknown '{nameof(MessengerEventUnlockEntity)}' = '{args.Type}'");
             }
             
-            ShowUnlockPopup(args.EntityId, args.Type);
-
             if (Items.TryGetValue(args.EntityId, out var item))
             {
+                ShowUnlockPopup(args.EntityId, args.Type);
                 OnItemUnlocked?.Invoke(item);
                 Unity.Services.Analytics.AnalyticsService.Instance.CustomData(
                     "item_unlocked",

@@ -167,6 +167,10 @@ namespace FireworksMania.Interactions.Tools
                 {
                     DetachConnectedFusesToolTip.Show();
                 }
+                else
+                {
+                    DetachConnectedFusesToolTip.Hide();
+                }
             }
             else
             {
@@ -310,6 +314,8 @@ namespace FireworksMania.Interactions.Tools
             {
                 Destroy(fuseConnection.gameObject);
             }
+
+            DetachConnectedFusesToolTip.Hide();
         }
 
         private IEnumerable<FuseConnection> GetFuseConnections(Fuse fuse)

@@ -208,9 +208,12 @@ namespace FireworksMania.Modding
 
             Debug.LogWarning($"Detected mod file change. Reloading mod on next map load - '{e.FullPath}'");
 
-            if (!_modPathsToReload.Contains(e.FullPath))
+            lock (_modPathsToReload)
             {
-                _modPathsToReload.Add(e.FullPath);
+                if (!_modPathsToReload.Contains(e.FullPath))
+                {
+                    _modPathsToReload.Add(e.FullPath);
+                }
             }
         }
 
@@ -556,8 +559,13 @@ namespace FireworksMania.Modding
         public IEnumerator UnloadModsMarkedAsDirty()
         {
             var modHostDictionary = ModHost.AllModHosts.ToDictionary(x => x.CurrentModPath, x => x);
+            string[] modPathsToReload;
+            lock (_modPathsToReload)
+            {
+                modPathsToReload = _modPathsToReload.ToArray();
+            }
 
-            foreach (var modPath in _modPathsToReload)
+            foreach (var modPath in modPathsToReload)
             {
                 if (string.IsNullOrEmpty(modPath))
                 {
@@ -572,7 +580,10 @@ namespace FireworksMania.Modding
                 }
             }
 
-            _modPathsToReload.Clear();
+            lock (_modPathsToReload)
+            {
+                _modPathsToReload.ExceptWith(modPathsToReload);
+            }
         }
 
         public IEnumerator UnloadModsMarkedAsDisabled()
@@ -676,8 +687,8 @@ namespace FireworksMania.Modding
 
             while (!loadingProgressOperation.IsDone)
             {
-                Messenger.Broadcast(new MessengerEventLoadSceneProgress("Loading mods...", 1f - loadingProgressOperation.Progress));
-                Messenger.Broadcast(new MessengerEventModLoadingProgress("Loading mods...", 1f - loadingProgressOperation.Progress));
+                Messenger.Broadcast(new MessengerEventLoadSceneProgress("Loading mods...", loadingProgressOperation.Progress));
+                Messenger.Broadcast(new MessengerEventModLoadingProgress("Loading mods...", loadingProgressOperation.Progress));
                 yield return null;
             }
 
