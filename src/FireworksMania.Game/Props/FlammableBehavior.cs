@@ -2,7 +2,6 @@ using DestroyIt;
 using FireworksMania.Core.Behaviors;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace FireworksMania.Props
