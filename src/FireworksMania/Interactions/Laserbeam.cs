@@ -74,10 +74,10 @@ namespace FireworksMania.Interactions
             }
         }
 
-        public void UpdateBeam(Vector3 startPosition, Vector3 midPostition)
+        public void UpdateBeam(Vector3 startPosition, Vector3 midPosition)
         {
             _startPoint = startPosition;
-            _midPoint = midPostition;
+            _midPoint = midPosition;
         }
 
         public void StopBeam()
@@ -97,7 +97,7 @@ namespace FireworksMania.Interactions
                 return;
             }
 
-            UpdateArcPoints(_startPoint, _midPoint, _attachEffect.transform.position);
+            UpdateArcPoints(_startPoint, _midPoint, _attachEffect.position);
             _uvOffset -= _uvAnimationRate * Time.deltaTime;
             _lineRenderer.material.SetTextureOffset(MainTex, _uvOffset);
             _lineRenderer.SetPositions(_inputPoints);
@@ -106,10 +106,10 @@ namespace FireworksMania.Interactions
         private void StartLineRenderer(GameObject targetGameObject, RaycastHit hitInfo)
         {
             _lineRenderer.positionCount = _arcResolution;
-            _attachEffect.transform.SetParent(targetGameObject.transform);
-            _attachEffect.transform.localPosition = targetGameObject.transform.InverseTransformPoint(hitInfo.point);
-            _attachEffect.transform.localScale = Vector3.one;
-            _attachEffect.transform.rotation = Quaternion.FromToRotation(Vector3.up, hitInfo.normal);
+            _attachEffect.SetParent(targetGameObject.transform);
+            _attachEffect.localPosition = targetGameObject.transform.InverseTransformPoint(hitInfo.point);
+            _attachEffect.localScale = Vector3.one;
+            _attachEffect.rotation = Quaternion.FromToRotation(Vector3.up, hitInfo.normal);
             _attachEffect.gameObject.SetActive(true);
 
             // NOTE: there is a delay to cope with positions that will only initialize after awake/start
@@ -120,7 +120,7 @@ namespace FireworksMania.Interactions
         {
             yield return null;
             
-            UpdateArcPoints(_startPoint, _midPoint, _attachEffect.transform.position);
+            UpdateArcPoints(_startPoint, _midPoint, _attachEffect.position);
             _lineRenderer.enabled = true;
         }
 
@@ -132,8 +132,8 @@ namespace FireworksMania.Interactions
 
             if(_attachEffect != null && _attachEffectOriginalParent != null)
             {
-                _attachEffect.transform.SetParent(_attachEffectOriginalParent);
-                _attachEffect.transform.localPosition = Vector3.zero;
+                _attachEffect.SetParent(_attachEffectOriginalParent);
+                _attachEffect.localPosition = Vector3.zero;
                 _attachEffect.gameObject.SetActive(false);
             }
             
@@ -146,7 +146,7 @@ namespace FireworksMania.Interactions
 
             for (int i = 0; i < _arcResolution - 1; i++)
             {
-                float t = (float)i / (float)(_arcResolution - 1);
+                float t = (float)i / (_arcResolution - 1);
                 _inputPoints[i] = Vector3.Lerp(Vector3.Lerp(a, b, t), Vector3.Lerp(b, c, t), t);
             }
 

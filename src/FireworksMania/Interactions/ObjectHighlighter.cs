@@ -16,7 +16,7 @@ namespace FireworksMania.Interactions
         [Tooltip(
             "These are set on cameras, so you want to look for a camera with a OutlineEffect on it")]
         private OutlineEffect _outlineEffect;
-        private GameObject _objectToHightlight;
+        private GameObject _objectToHighlight;
 
         private void Awake()
         {
@@ -29,7 +29,7 @@ namespace FireworksMania.Interactions
 
         public void StartHighlight(GameObject objectToHighlight, HighlightColor highlightColor = HighlightColor.White)
         {
-            if (_objectToHightlight == objectToHighlight) { return; }
+            if (_objectToHighlight == objectToHighlight) { return; }
 
             if (objectToHighlight != null)
             {
@@ -39,7 +39,7 @@ namespace FireworksMania.Interactions
 
         public void StopHighlight()
         {
-            StopHighlightRender(_objectToHightlight);
+            StopHighlightRender(_objectToHighlight);
         }
         public void StopHighlight(GameObject objectToStopHighlight)
         {
@@ -48,9 +48,9 @@ namespace FireworksMania.Interactions
 
         private void StartHighlightRender(GameObject objectToHighlight, HighlightColor highlightColor = HighlightColor.White)
         {        
-            _objectToHightlight = objectToHighlight;
+            _objectToHighlight = objectToHighlight;
 
-            Renderer[] childRenderers = _objectToHightlight.GetComponentsInChildren<Renderer>();
+            Renderer[] childRenderers = _objectToHighlight.GetComponentsInChildren<Renderer>();
             for (int i = 0; i < childRenderers.Length; i++)
             {
                 if (childRenderers[i] is ParticleSystemRenderer) { continue; }
@@ -84,9 +84,9 @@ namespace FireworksMania.Interactions
                 }
             }
 
-            if (targetObject == _objectToHightlight)
+            if (targetObject == _objectToHighlight)
             {
-                _objectToHightlight = null;
+                _objectToHighlight = null;
             }
         }
     }

@@ -26,14 +26,14 @@ namespace FireworksMania.Interactions
         private Transform _holdPosition;
         [SerializeField]
         private LayerMask _holdLayerMask;
-        private int _holdLayerMaskInteger;
+        private int _holdLayer;
         private float _currentThrowingForce;
         private Rigidbody _grabbedRigidbody;
         private bool _grabbedRigidbodyWasKinematic;
         private bool _grabbedRigidbodyWasUsingGravity;
         private RigidbodyInterpolation _grabbedRigidbodyInitialInterpolationSetting;
         private Quaternion _grabbedRigidbodyRotationDifference;
-        private int _grabbedRigidbodyOriginalLayerMaskInteger;
+        private int _grabbedRigidbodyOriginalLayer;
         private Coroutine _pickUpCoroutine;
 
         [HideInInspector]
@@ -41,8 +41,8 @@ namespace FireworksMania.Interactions
         
         [SerializeField]
         private Vector3 _rotationInput = Vector3.zero;
-        private float _rotationTollerance = 0.5f;
-        private float _rotationSenstivity = 0.1f;
+        private float _rotationTolerance = 0.5f;
+        private float _rotationSensitivity = 0.1f;
         private Quaternion _desiredRotation = Quaternion.identity;
         
         private Vector3 _vector3Zero = Vector3.zero;
@@ -56,7 +56,7 @@ namespace FireworksMania.Interactions
                 Debug.LogError("Missing Transform for '_holdPosition'", this);
             }
 
-            _holdLayerMaskInteger = (int)Mathf.Log(_holdLayerMask.value, 2); 
+            _holdLayer = (int)Mathf.Log(_holdLayerMask.value, 2); 
         }
 
         private void FixedUpdate()
@@ -90,9 +90,9 @@ namespace FireworksMania.Interactions
                   Quaternion.AngleAxis(_rotationInput.y, _camera.transform.right) *
                   Quaternion.AngleAxis(-_rotationInput.x, _camera.transform.up) * _desiredRotation;
 
-            Quaternion quaternion = _camera.transform.rotation * _grabbedRigidbodyRotationDifference;
+            Quaternion cameraRelativeRotation = _camera.transform.rotation * _grabbedRigidbodyRotationDifference;
 
-            _desiredRotation = _rotationInput != _vector3Zero ? desiredRotation : quaternion;
+            _desiredRotation = _rotationInput != _vector3Zero ? desiredRotation : cameraRelativeRotation;
             _rotationInput = _vector3Zero;
 
             _grabbedRigidbodyRotationDifference = Quaternion.Inverse(_camera.transform.rotation) * _desiredRotation;
@@ -144,7 +144,7 @@ namespace FireworksMania.Interactions
             // Gets the _grabbedRigidbody's rotation in relation to the camera
             _grabbedRigidbodyRotationDifference = Quaternion.Inverse(_camera.transform.rotation) * _grabbedRigidbody.rotation;
 
-            _grabbedRigidbodyOriginalLayerMaskInteger = _grabbedRigidbody.gameObject.layer;
+            _grabbedRigidbodyOriginalLayer = _grabbedRigidbody.gameObject.layer;
 
             _grabbedRigidbody.useGravity = false;
             _grabbedRigidbody.freezeRotation = true;
@@ -153,7 +153,7 @@ namespace FireworksMania.Interactions
             _grabbedRigidbody.angularVelocity = _vector3Zero;
             _grabbedRigidbody.velocity = _vector3Zero;
 
-            SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _holdLayerMaskInteger);
+            SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _holdLayer);
             _currentThrowingForce = _defaultThrowingForce;
             TryPlayPickupSound();
 
@@ -171,14 +171,14 @@ namespace FireworksMania.Interactions
 
         public void Rotate(Vector2 rotateAxisDelta)
         {
-            if (Mathf.Abs(rotateAxisDelta.x) > _rotationTollerance)
+            if (Mathf.Abs(rotateAxisDelta.x) > _rotationTolerance)
             {
-                _rotationInput.x = rotateAxisDelta.x * _rotationSenstivity;
+                _rotationInput.x = rotateAxisDelta.x * _rotationSensitivity;
                 _rotationInput.z = 0;
             }
-            if (Mathf.Abs(rotateAxisDelta.y) > _rotationTollerance)
+            if (Mathf.Abs(rotateAxisDelta.y) > _rotationTolerance)
             {
-                _rotationInput.y = rotateAxisDelta.y * _rotationSenstivity;
+                _rotationInput.y = rotateAxisDelta.y * _rotationSensitivity;
             }
         }
 
@@ -256,7 +256,7 @@ namespace FireworksMania.Interactions
             _grabbedRigidbody.freezeRotation = false;
             _grabbedRigidbody.isKinematic = _grabbedRigidbodyWasKinematic;
             _grabbedRigidbody.interpolation = _grabbedRigidbodyInitialInterpolationSetting;
-            SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _grabbedRigidbodyOriginalLayerMaskInteger);
+            SetLayerRecursively(_grabbedRigidbody.gameObject.transform, _grabbedRigidbodyOriginalLayer);
         }
     }
 }

@@ -70,21 +70,21 @@ namespace FireworksMania.Interactions.Tools
             var mouseWheelDelta = InputManager.Instance.Modifier;
             if (mouseWheelDelta != 0)
             {
-                int temp = _currentDayNightTimeSpeedIndex;
+                int nextSpeedIndex = _currentDayNightTimeSpeedIndex;
                 if (mouseWheelDelta > 0)
                 {
-                    temp += 1;
+                    nextSpeedIndex += 1;
                 }
                 else if (mouseWheelDelta < 0)
                 {
-                    temp -= 1;
+                    nextSpeedIndex -= 1;
                 }
 
-                temp = Mathf.Clamp(temp, 0, 7);
-                if (_currentDayNightTimeSpeedIndex != temp)
+                nextSpeedIndex = Mathf.Clamp(nextSpeedIndex, 0, 7);
+                if (_currentDayNightTimeSpeedIndex != nextSpeedIndex)
                 {
-                    _currentDayNightTimeSpeedIndex = temp;
-                    var cycleLength = GetCycleLengthInMinutes(temp);
+                    _currentDayNightTimeSpeedIndex = nextSpeedIndex;
+                    var cycleLength = GetCycleLengthInMinutes(nextSpeedIndex);
                     if (cycleLength == 0)
                     {
                         EnviroManager.instance.Time.Settings.simulate = false;

@@ -308,9 +308,9 @@ namespace FireworksMania.Interactions.Tools
             _fuseToToolLineRenderer.enabled = false;
         }
 
-        private void ClearAllFuseConnections(IFuseConnectionPoint currentSourceFuseConnectionPoint)
+        private void ClearAllFuseConnections(IFuseConnectionPoint fuseConnectionPoint)
         {
-            foreach (var fuseConnection in GetFuseConnections(currentSourceFuseConnectionPoint.Fuse))
+            foreach (var fuseConnection in GetFuseConnections(fuseConnectionPoint.Fuse))
             {
                 Destroy(fuseConnection.gameObject);
             }

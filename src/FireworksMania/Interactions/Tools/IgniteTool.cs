@@ -50,7 +50,7 @@ namespace FireworksMania.Interactions.Tools
             base.Disable();
         }
 
-        public void SetFallbacklTarget(Transform target)
+        public void SetFallbackTarget(Transform target)
         {
             _fallBackTarget = target;
         }

@@ -120,7 +120,7 @@ namespace FireworksMania.Interactions.Tools {
                 IIgnitable ignitable = null;
                 if (CanBeIgnited(_currentLookingAtGameObject, out ignitable)) {
                     _igniteTool.Enable();
-                    _igniteTool.SetFallbacklTarget(_currentLookingAtGameObject.transform);
+                    _igniteTool.SetFallbackTarget(_currentLookingAtGameObject.transform);
                 }
                 else {
                     _igniteTool.Disable();
@@ -168,15 +168,15 @@ namespace FireworksMania.Interactions.Tools {
             OnLookingAtGameObjectChanged(args?.GameObject);
         }
 
-        private void OnLookingAtGameObjectChanged(GameObject gameObject) {
-            if (gameObject != _currentLookingAtGameObject && _currentLookingAtGameObject != null) {
+        private void OnLookingAtGameObjectChanged(GameObject lookingAtObject) {
+            if (lookingAtObject != _currentLookingAtGameObject && _currentLookingAtGameObject != null) {
                 Messenger.Broadcast(new MessengerEventTooltipDynamic(_tooltipPickup, _currentLookingAtGameObject, false, ""));
             }
             
-            _currentLookingAtGameObject = gameObject;
+            _currentLookingAtGameObject = lookingAtObject;
 
             Rigidbody rb = null;
-            if (CanPickUpObject(gameObject, out rb)) {
+            if (CanPickUpObject(lookingAtObject, out rb)) {
                 Messenger.Broadcast(new MessengerEventTooltipDynamic(_tooltipPickup, _currentLookingAtGameObject, true, ""));
             }
         }

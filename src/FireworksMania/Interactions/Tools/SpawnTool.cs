@@ -87,7 +87,7 @@ namespace FireworksMania.Interactions.Tools {
 
         private void SetupCollisionLayerOnTransformRecursively(Transform targetTransform) {
             targetTransform.gameObject.layer = _ignoreCollisionLayer;
-            foreach (Transform child in targetTransform.transform) {
+            foreach (Transform child in targetTransform) {
                 if (child.childCount > 0) {
                     SetupCollisionLayerOnTransformRecursively(child);
                 }

@@ -40,22 +40,17 @@ namespace FireworksMania.Interactions.Tools {
                 Vector3 playerCharacterVelocity = (_playerTransform.position - _lastCharacterPosition) / Time.deltaTime;
 
 
-                float chosenBobAmount = defaultBobAmount;
-                float chosenBobFrequency = bobFrequency;
-                float normalizedSpeedRatio = 0f;
-                
-                normalizedSpeedRatio = Mathf.Clamp01(playerCharacterVelocity.magnitude / (_maxSpeedOnGround * _sprintSpeedModifier));
+                float normalizedSpeedRatio = Mathf.Clamp01(playerCharacterVelocity.magnitude / (_maxSpeedOnGround * _sprintSpeedModifier));
 
                 // Calculate vertical and horizontal bobbing values 
                 _toolBobFactor = Mathf.Lerp(_toolBobFactor, normalizedSpeedRatio, bobSharpness * Time.deltaTime);
-                float bobAmount = chosenBobAmount * _toolBobFactor;
-                float frequency = chosenBobFrequency;
-                float bobHorizontalAngle = Mathf.Sin(Time.time * frequency) * bobAmount;
-                float bobVerticalAngle = ((Mathf.Sin(Time.time * frequency * 2f) * 0.5f) + 0.5f) * bobAmount;
+                float bobAmount = defaultBobAmount * _toolBobFactor;
+                float bobHorizontalOffset = Mathf.Sin(Time.time * bobFrequency) * bobAmount;
+                float bobVerticalOffset = ((Mathf.Sin(Time.time * bobFrequency * 2f) * 0.5f) + 0.5f) * bobAmount;
 
                 // Apply tool bob
-                _toolBobLocalPosition.x = bobHorizontalAngle;
-                _toolBobLocalPosition.y = Mathf.Abs(bobVerticalAngle);
+                _toolBobLocalPosition.x = bobHorizontalOffset;
+                _toolBobLocalPosition.y = Mathf.Abs(bobVerticalOffset);
 
                 // Set the final position of the tool
                 transform.localPosition = _toolMainLocalPosition + _toolBobLocalPosition;

@@ -57,9 +57,9 @@ namespace FireworksMania.Interactions.Tools
             OnLookingAtGameObjectChanged(args?.GameObject);
         }
 
-        private void OnLookingAtGameObjectChanged(GameObject gameObject)
+        private void OnLookingAtGameObjectChanged(GameObject lookingAtObject)
         {   
-            if (gameObject != _currentLookingAtGameObject)
+            if (lookingAtObject != _currentLookingAtGameObject)
             {
                 if (_currentLookingAtUseable != null && _currentLookingAtUseable.IsInUse)
                 {
@@ -72,8 +72,8 @@ namespace FireworksMania.Interactions.Tools
                 }
             }
             
-            _currentLookingAtUseable = gameObject?.GetComponent<IUseable>();
-            _currentLookingAtGameObject = gameObject;
+            _currentLookingAtUseable = lookingAtObject?.GetComponent<IUseable>();
+            _currentLookingAtGameObject = lookingAtObject;
             
             if (_currentLookingAtUseable != null && _currentLookingAtUseable.ShowInteractionUI)
             {
