@@ -100,7 +100,7 @@ namespace FireworksMania.Common
             DG.Tweening.DOTween.Clear();
         }
 
-        private void UnitySceneManager_sceneLoaded(Scene scene, LoadSceneMode arg1)
+        private void UnitySceneManager_sceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
         {
             DarkTonic.MasterAudio.MasterAudio.StopEverything();
             DG.Tweening.DOTween.Clear();
@@ -214,7 +214,7 @@ namespace FireworksMania.Common
 
             #region MapDefinition - load
 
-            yield return ModManager.Instance.LoadAndSetCurrentMapDefitionAndMapData(mapData);
+            yield return ModManager.Instance.LoadAndSetCurrentMapDefinitionAndMapData(mapData);
 
             #endregion
 
@@ -427,7 +427,7 @@ namespace FireworksMania.Common
             GameObject dynamicGameObjectContainer = new GameObject("DynamicGameObjectContainer");
             yield return null;
 
-            var sceneFrom = SceneManager.GetSceneByName("Loading");
+            var sceneFrom = SceneManager.GetSceneByName(_loadingSceneName);
             var sceneFromGameObjects = sceneFrom.GetRootGameObjects();
 
             var sceneTo = SceneManager.GetSceneByName(targetSceneName);

@@ -96,7 +96,7 @@ namespace FireworksMania.Modding
         #region Private Vars
 
         private List<string> _modDirectories = new List<string>();
-        private List<StartupPrefabDefinitionItem> _startupPrefabDefinitionItemsToInstansiate = new List<StartupPrefabDefinitionItem>();
+        private List<StartupPrefabDefinitionItem> _startupPrefabDefinitionItemsToInstantiate = new List<StartupPrefabDefinitionItem>();
         private const string _modIOMapTagName = "Map";
 
         private List<FileSystemWatcher> _modFileWatchers = new List<FileSystemWatcher>();
@@ -243,15 +243,15 @@ namespace FireworksMania.Modding
 
                     foreach (var modProfile in modProfiles)
                     {
-                        var directoryInfoPath = NormalizePath(ModIO.ModManager.GetModInstallDirectory(modProfile.id, modProfile.currentBuild.id));
+                        var modInstallDirectoryPath = NormalizePath(ModIO.ModManager.GetModInstallDirectory(modProfile.id, modProfile.currentBuild.id));
 
-                        if (Directory.Exists(directoryInfoPath))
+                        if (Directory.Exists(modInstallDirectoryPath))
                         {
-                            _modDirectories.Add(directoryInfoPath);
+                            _modDirectories.Add(modInstallDirectoryPath);
                         }
                         else
                         {
-                            Debug.LogWarning($"Installation directory '{directoryInfoPath}' for mod '{modProfile.name}' ({modProfile.id}) does not exists - try resubscribe to force redownload");
+                            Debug.LogWarning($"Installation directory '{modInstallDirectoryPath}' for mod '{modProfile.name}' ({modProfile.id}) does not exists - try resubscribe to force redownload");
                         }
                     }
 
@@ -342,7 +342,7 @@ namespace FireworksMania.Modding
                 .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
 
-        public IEnumerator LoadAndSetCurrentMapDefitionAndMapData(MapData mapData)
+        public IEnumerator LoadAndSetCurrentMapDefinitionAndMapData(MapData mapData)
         {
             TryUnloadOtherMapMods(mapData);
 
@@ -354,11 +354,11 @@ namespace FireworksMania.Modding
             }
             else if (mapData.LocalMod != null)
             {
-                yield return LoadAndSetCurrentMapDifnition(mapData.LocalMod.ModInfo, mapData.LocalMod.ModPath);
+                yield return LoadAndSetCurrentMapDefinition(mapData.LocalMod.ModInfo, mapData.LocalMod.ModPath);
             }
             else if (mapData.ModIoMod != null)
             {
-                yield return LoadAndSetCurrentMapDifnition(mapData.ModIoMod.ModInfo, mapData.ModIoMod.ModPath);
+                yield return LoadAndSetCurrentMapDefinition(mapData.ModIoMod.ModInfo, mapData.ModIoMod.ModPath);
             }
         }
 
@@ -399,17 +399,17 @@ namespace FireworksMania.Modding
             return localModDirectory;
         }
 
-        private IEnumerator InstansiateModStartupPrefabs()
+        private IEnumerator InstantiateModStartupPrefabs()
         {
-            var orderedListOfStartupPrefabs = _startupPrefabDefinitionItemsToInstansiate.OrderBy(x => x.Definition.SortOrder).ToArray();
+            var orderedListOfStartupPrefabs = _startupPrefabDefinitionItemsToInstantiate.OrderBy(x => x.Definition.SortOrder).ToArray();
 
-            var totaltCount = orderedListOfStartupPrefabs.Count();
-            for (var i = 0; i < totaltCount; i++)
+            var totalCount = orderedListOfStartupPrefabs.Count();
+            for (var i = 0; i < totalCount; i++)
             {
-                var progressValue = (float)(i + 1) / totaltCount;
+                var progressValue = (float)(i + 1) / totalCount;
                 var startUpPrefabDefItem = orderedListOfStartupPrefabs[i];
 
-                Messenger.Broadcast(new MessengerEventLoadSceneProgress($"Instansiating '{startUpPrefabDefItem.Definition.PrefabGameObject.name}' from mod '{startUpPrefabDefItem.OwnerModInfo.NameInfo.ModName}' - ({i + 1}/{totaltCount})", progressValue));
+                Messenger.Broadcast(new MessengerEventLoadSceneProgress($"Instansiating '{startUpPrefabDefItem.Definition.PrefabGameObject.name}' from mod '{startUpPrefabDefItem.OwnerModInfo.NameInfo.ModName}' - ({i + 1}/{totalCount})", progressValue));
                 Debug.Log($"Instansiating '{startUpPrefabDefItem.Definition.PrefabGameObject.name}' from mod '{startUpPrefabDefItem.OwnerModInfo.NameInfo.ModName}' with SortOrder = {startUpPrefabDefItem.Definition.SortOrder}");
                 yield return null;
 
@@ -419,7 +419,7 @@ namespace FireworksMania.Modding
 
             yield return null;
 
-            _startupPrefabDefinitionItemsToInstansiate.Clear();
+            _startupPrefabDefinitionItemsToInstantiate.Clear();
         }
 
         public IEnumerator RefreshMapModDataItems()
@@ -489,8 +489,8 @@ namespace FireworksMania.Modding
                 Messenger.Broadcast(new MessengerEventModLoadingProgress("Finding local mod maps", 0.8f));
                 yield return null;
 
-                var localModLoadingDate = FindModLoadingData(GetLocalModDirectory(), ModLoadingDataType.OnlyMapMods);
-                foreach (var loadingData in localModLoadingDate)
+                var localModLoadingData = FindModLoadingData(GetLocalModDirectory(), ModLoadingDataType.OnlyMapMods);
+                foreach (var loadingData in localModLoadingData)
                 {
                     var modPath = loadingData.ModDirectory.GetModPath(loadingData.ModInfo.GetModUniqueIdentifier());
                     localMapModDataItems.Add(new MapData(new LocalModMapData(loadingData.ModInfo, modPath)));
@@ -514,7 +514,7 @@ namespace FireworksMania.Modding
             MapDataItems = foundMapModDataItems;
         }
 
-        private IEnumerator LoadAndSetCurrentMapDifnition(IModInfo modInfo, Uri modPath)
+        private IEnumerator LoadAndSetCurrentMapDefinition(IModInfo modInfo, Uri modPath)
         {
             Messenger.Broadcast(new MessengerEventLoadSceneProgress($"Loading map mod '{modInfo.NameInfo.ModName}' ({modInfo.NameInfo.ModVersion})", 0.2f));
             yield return null;
@@ -625,7 +625,7 @@ namespace FireworksMania.Modding
             });
 
             yield return InitializeModsForMap(ModHost.AllLoadedModHosts);
-            yield return InstansiateModStartupPrefabs();
+            yield return InstantiateModStartupPrefabs();
 
             DisableUModDebugUILoggers();
         }
@@ -788,7 +788,7 @@ namespace FireworksMania.Modding
                         {
                             if (startupPrefabDefinition.PrefabGameObject != null)
                             {
-                                _startupPrefabDefinitionItemsToInstansiate.Add(new StartupPrefabDefinitionItem
+                                _startupPrefabDefinitionItemsToInstantiate.Add(new StartupPrefabDefinitionItem
                                 {
                                     Definition = startupPrefabDefinition, OwnerModInfo = modHost.CurrentMod
                                 });
@@ -902,8 +902,8 @@ namespace FireworksMania.Modding
                     dynamicGroupVariation.VarAudio.playOnAwake = false;
                     dynamicGroupVariation.VarAudio.clip = audioClip;
 
-                    dynamicGroupVariation.VarAudio.minDistance = (float)sound.MinDistance;
-                    dynamicGroupVariation.VarAudio.maxDistance = (float)sound.MaxDistance;
+                    dynamicGroupVariation.VarAudio.minDistance = sound.MinDistance;
+                    dynamicGroupVariation.VarAudio.maxDistance = sound.MaxDistance;
 
                     dynamicGroupVariation.VarAudio.RealisticRolloff();
 

@@ -221,7 +221,7 @@ namespace FireworksMania.Persistance
             var bluePrintData = new SaveableBlueprintData();
             var savableEntityData = new List<SaveableEntityData>();
 
-            float progressDeltaForDestroyingEntities = 0.8f / allSaveableEntities.Count();
+            float progressDeltaForCapturingEntities = 0.8f / allSaveableEntities.Count();
             float currentProgress = 0;
 
             for (int i = 0; i < allSaveableEntities.Length; i++)
@@ -229,7 +229,7 @@ namespace FireworksMania.Persistance
                 var saveableEntity = allSaveableEntities[i];
                 try
                 {
-                    currentProgress += progressDeltaForDestroyingEntities;
+                    currentProgress += progressDeltaForCapturingEntities;
                     NotifyOnProgressChanged(currentProgress, false);
 
                     // Note: In some very rare cases i got a case where a SaveableEntity had lost its GameObject & transform reference (probably catched by something
@@ -304,7 +304,7 @@ namespace FireworksMania.Persistance
             {
                 Messenger.Broadcast(new MessengerEventBlueprintStartLoading());
 
-                var allExistingSaveableEntitiesAsDictionairy = FireworksManager.Instance.GetComponentsInChildren<SaveableEntity>().ToDictionary(x => x.EntityInstanceId, x => x);
+                var allExistingSaveableEntitiesAsDictionary = FireworksManager.Instance.GetComponentsInChildren<SaveableEntity>().ToDictionary(x => x.EntityInstanceId, x => x);
                 var allLoadedEntities = new List<SaveableEntity>();
                 var entitiesToLoadAsList = blueprintDataToLoad.Entities.ToList();
 
@@ -320,9 +320,9 @@ namespace FireworksMania.Persistance
                 // We destroy exisiting ones first to avoid overlaps (since we reuse instances if they already exist)
                 foreach (var entityToLoadData in blueprintDataToLoad.Entities)
                 {
-                    if (allExistingSaveableEntitiesAsDictionairy.TryGetValue(entityToLoadData.EntityInstanceId, out var existing))
+                    if (allExistingSaveableEntitiesAsDictionary.TryGetValue(entityToLoadData.EntityInstanceId, out var existing))
                     {
-                        allExistingSaveableEntitiesAsDictionairy.Remove(entityToLoadData.EntityInstanceId);
+                        allExistingSaveableEntitiesAsDictionary.Remove(entityToLoadData.EntityInstanceId);
                         Destroy(existing.gameObject);
                     }
 
@@ -330,7 +330,7 @@ namespace FireworksMania.Persistance
                     NotifyOnProgressChanged(currentProgress, isLongerLoading);
                 }
 
-                _spawnEffectInstance.transform.position = spawnEffectStartEndPositionTransform.position + spawnEffectStartEndPositionTransform.transform.forward * 3f;
+                _spawnEffectInstance.transform.position = spawnEffectStartEndPositionTransform.position + spawnEffectStartEndPositionTransform.forward * 3f;
 
                 float progressInstantiatingEntities = 0.6f / entityCountToLoad;
                 for (int i = 0; i < blueprintDataToLoad.Entities.Count(); i++)
@@ -340,14 +340,14 @@ namespace FireworksMania.Persistance
                     {
                         token.ThrowIfCancellationRequested();
 
-                        if (!allExistingSaveableEntitiesAsDictionairy.TryGetValue(entityToLoadData.EntityInstanceId, out var entityInstance))
+                        if (!allExistingSaveableEntitiesAsDictionary.TryGetValue(entityToLoadData.EntityInstanceId, out var entityInstance))
                         {
                             var entityDefinition = _entityDefinitionDatabase.GetEntityDefinition(entityToLoadData.EntityDefinitionId);
 
                             // since this could turn out to be a fireworkprojectile, we first spawning at zero - and then taking its saveable entity - and then restore its state.
-                            var gameObject = FireworksManager.Instance.Spawn(entityDefinition.PrefabGameObject, _zeroVector3, _identityQuaternion, shouldAnimate);
+                            var spawnedGameObject = FireworksManager.Instance.Spawn(entityDefinition.PrefabGameObject, _zeroVector3, _identityQuaternion, shouldAnimate);
 
-                            entityInstance = gameObject.GetComponent<SaveableEntity>();
+                            entityInstance = spawnedGameObject.GetComponent<SaveableEntity>();
                         }
 
                         // Note: For Projectile Entities this should always happen before the first fire method, otherwise they would fire with e.g. default projectile speed attribute
@@ -391,7 +391,7 @@ namespace FireworksMania.Persistance
                 }
 
                 _spawnEffectInstance.SetActive(true);
-                await _spawnEffectInstance.transform.DOMove(spawnEffectStartEndPositionTransform.position + spawnEffectStartEndPositionTransform.transform.forward * 3f, 1f).WithCancellation(token);
+                await _spawnEffectInstance.transform.DOMove(spawnEffectStartEndPositionTransform.position + spawnEffectStartEndPositionTransform.forward * 3f, 1f).WithCancellation(token);
                 await _spawnEffectInstance.transform.DOScale(0, UnityEngine.Random.Range(0.1f, 0.2f)).WithCancellation(token);
 
                 _spawnEffectInstance.SetActive(false);

@@ -25,14 +25,14 @@ namespace FireworksMania.ScriptableObjects.EntityDefinitions
             }
         }
 
-        public Core.Definitions.EntityDefinitions.BaseEntityDefinition GetEntityDefinition(string entityMetadataId)
+        public Core.Definitions.EntityDefinitions.BaseEntityDefinition GetEntityDefinition(string entityDefinitionId)
         {
-            if (Items.TryGetValue(entityMetadataId, out var metadata))
+            if (Items.TryGetValue(entityDefinitionId, out var entityDefinition))
             {
-                return metadata;
+                return entityDefinition;
             }
 
-            Debug.LogError($"Unable to find BaseEntityMetadata with id '{entityMetadataId}'", this);
+            Debug.LogError($"Unable to find BaseEntityMetadata with id '{entityDefinitionId}'", this);
 
             return null;
         }
