@@ -17,15 +17,15 @@ namespace FireworksMania
                 Debug.LogError("Missing Progressor", this);
                 return;
             }
-            Messenger.AddListener<MessengerEventPickedUpObjectThrowingForceChanged>(PickUpToolThrowingForceUIController_PickedUpObjectThrowingForceChanged);
+            Messenger.AddListener<MessengerEventPickedUpObjectThrowingForceChanged>(PickedUpObjectThrowingForceUIController_PickedUpObjectThrowingForceChanged);
         }
 
         private void OnDestroy()
         {
-            Messenger.RemoveListener<MessengerEventPickedUpObjectThrowingForceChanged>(PickUpToolThrowingForceUIController_PickedUpObjectThrowingForceChanged);
+            Messenger.RemoveListener<MessengerEventPickedUpObjectThrowingForceChanged>(PickedUpObjectThrowingForceUIController_PickedUpObjectThrowingForceChanged);
         }
 
-        private void PickUpToolThrowingForceUIController_PickedUpObjectThrowingForceChanged(MessengerEventPickedUpObjectThrowingForceChanged arg)
+        private void PickedUpObjectThrowingForceUIController_PickedUpObjectThrowingForceChanged(MessengerEventPickedUpObjectThrowingForceChanged arg)
         {
             _progressor.SetProgress(arg.RelativeThrowingForce);
         }

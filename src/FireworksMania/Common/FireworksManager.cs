@@ -131,20 +131,20 @@ namespace FireworksMania.Common
             }
 
             var queueItem = _ignitableDictionary[ignitable];
-            var newIgnitionForce = queueItem.IgnititionForce + ignitionForce;
+            var newIgnitionForce = queueItem.IgnitionForce + ignitionForce;
             _ignitableDictionary[ignitable] = new IgnitableQueueItem(ignitable, newIgnitionForce);
         }
 
         private struct IgnitableQueueItem
         {
-            public IgnitableQueueItem(IIgnitable ignitable, float ignititionForce)
+            public IgnitableQueueItem(IIgnitable ignitable, float ignitionForce)
             {
                 Ignitable = ignitable;
-                IgnititionForce = ignititionForce;
+                IgnitionForce = ignitionForce;
             }
 
             public IIgnitable Ignitable { get; }
-            public float IgnititionForce { get; }
+            public float IgnitionForce { get; }
         }
 
         #endregion
@@ -160,16 +160,16 @@ namespace FireworksMania.Common
             }
 
             var queueItem = _explosionForceDictionary[rigidBody];
-            var newExplotionForce = queueItem.ExplotionForce + actualExplosionForce;
-            _explosionForceDictionary[rigidBody] = new RigidBodyExplosionForceQueueItem(rigidBody, newExplotionForce, position, range, upwardsmodifier, forceMode);
+            var newExplosionForce = queueItem.ExplosionForce + actualExplosionForce;
+            _explosionForceDictionary[rigidBody] = new RigidBodyExplosionForceQueueItem(rigidBody, newExplosionForce, position, range, upwardsmodifier, forceMode);
         }
 
         private struct RigidBodyExplosionForceQueueItem
         {
-            public RigidBodyExplosionForceQueueItem(Rigidbody rigidBody, float explotionForce, Vector3 position, float range, float upwardsModifier, ForceMode forceMode)
+            public RigidBodyExplosionForceQueueItem(Rigidbody rigidBody, float explosionForce, Vector3 position, float range, float upwardsModifier, ForceMode forceMode)
             {
                 RigidBody = rigidBody;
-                ExplotionForce = explotionForce;
+                ExplosionForce = explosionForce;
                 Position = position;
                 Range = range;
                 UpwardsModifier = upwardsModifier;
@@ -177,7 +177,7 @@ namespace FireworksMania.Common
             }
 
             public Rigidbody RigidBody { get; }
-            public float ExplotionForce { get; }
+            public float ExplosionForce { get; }
             public Vector3 Position { get; }
             public float Range { get; }
             public float UpwardsModifier { get; }
@@ -206,7 +206,7 @@ namespace FireworksMania.Common
                 var queueItem = _explosionForceDictionary[rigidBody];
                 if (queueItem.RigidBody != null && CoreSettings.EnableExplosionPhysicsForces)
                 {
-                    queueItem.RigidBody.AddExplosionForce(queueItem.ExplotionForce,
+                    queueItem.RigidBody.AddExplosionForce(queueItem.ExplosionForce,
                         queueItem.Position,
                         queueItem.Range, 
                         queueItem.UpwardsModifier,
@@ -241,7 +241,7 @@ namespace FireworksMania.Common
                 var queueItem = _ignitableDictionary[ignitable];
                 if (!queueItem.Equals(null) && !queueItem.Ignitable.Equals(null) && CoreSettings.EnableIgnitionForces)
                 {
-                    queueItem.Ignitable.Ignite(queueItem.IgnititionForce);
+                    queueItem.Ignitable.Ignite(queueItem.IgnitionForce);
                 }
 
                 _ignitableDictionary.Remove(ignitable);

@@ -18,25 +18,25 @@ namespace FireworksMania.Common
             Handle(other.gameObject);
         }
 
-        void Handle(GameObject catchedGameObject)
+        void Handle(GameObject caughtGameObject)
         {
-            var isPlayer = catchedGameObject.GetComponent<Player>() != null;
+            var isPlayer = caughtGameObject.GetComponent<Player>() != null;
 
             if (isPlayer)
             {
-                catchedGameObject.GetComponent<Player>().RespawnAtStartPosition();
+                caughtGameObject.GetComponent<Player>().RespawnAtStartPosition();
                 return;
             }
 
-            var isletItOnlyFloat = catchedGameObject.GetComponent<EnviroManager>() != null;
-            if (isletItOnlyFloat)
+            var isEnviroManager = caughtGameObject.GetComponent<EnviroManager>() != null;
+            if (isEnviroManager)
                 return;
 
-            var isToolHandler = catchedGameObject.GetComponent<UseTool>() != null;
+            var isToolHandler = caughtGameObject.GetComponent<UseTool>() != null;
             if (isToolHandler)
                 return;
 
-            Destroy(catchedGameObject);
+            Destroy(caughtGameObject);
         }
     }
 }

@@ -60,10 +60,10 @@ namespace FireworksMania.Common
         // Beware: This function is also used by ObjectCatcher.cs !
         public void RespawnAtStartPosition()
         {
-            var fpsc = GetComponent<FirstPersonController>();
-            if (fpsc != null)
+            var firstPersonController = GetComponent<FirstPersonController>();
+            if (firstPersonController != null)
             {
-                fpsc.ResetMovement(_initialSpawnPosition, _initialSpawnLocalRotation);
+                firstPersonController.ResetMovement(_initialSpawnPosition, _initialSpawnLocalRotation);
             }
         }
 

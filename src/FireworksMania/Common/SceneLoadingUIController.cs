@@ -60,7 +60,7 @@ namespace FireworksMania.Common
             SetRandomBackground();
             InvokeRepeating("SetRandomBackground", 6, 6);
 
-            Messenger.AddListener<MessengerEventLoadSceneProgress>(SceneLoadingBehavior_LoadSceneProgress);
+            Messenger.AddListener<MessengerEventLoadSceneProgress>(SceneLoadingUIController_LoadSceneProgress);
         }
 
         private void SetRandomBackground()
@@ -72,10 +72,10 @@ namespace FireworksMania.Common
 
         void OnDestroy()
         {
-            Messenger.RemoveListener<MessengerEventLoadSceneProgress>(SceneLoadingBehavior_LoadSceneProgress);
+            Messenger.RemoveListener<MessengerEventLoadSceneProgress>(SceneLoadingUIController_LoadSceneProgress);
         }
 
-        private void SceneLoadingBehavior_LoadSceneProgress(MessengerEventLoadSceneProgress arg)
+        private void SceneLoadingUIController_LoadSceneProgress(MessengerEventLoadSceneProgress arg)
         {
             _progressText.text = arg.Message;
             _progressor.SetProgress(arg.Progress);

@@ -16,21 +16,21 @@ namespace FireworksMania.Initialization
             InitializePrefab("Prefabs/QuantumConsoleVariantPrefab",
                 console =>
                 {
-                    var q = console.GetComponent<QuantumConsole>();
-                    q.Deactivate();
+                    var quantumConsole = console.GetComponent<QuantumConsole>();
+                    quantumConsole.Deactivate();
                 });
             InitializePrefab("Prefabs/ModManager");
         }
 
         private static void InitializePrefab(string prefabResourcePath, Action<GameObject> onComplete = null)
         {
-            var obj = Instantiate(Resources.Load(prefabResourcePath)) as GameObject;
-            if (obj == null)
+            var instance = Instantiate(Resources.Load(prefabResourcePath)) as GameObject;
+            if (instance == null)
             {
                 throw new UnityException($"Unable to instantiate '{prefabResourcePath}'");
             }
-            DontDestroyOnLoad(obj);
-            onComplete?.Invoke(obj);
+            DontDestroyOnLoad(instance);
+            onComplete?.Invoke(instance);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace FireworksMania.Props
 
         private AmbientSound _sound;
 
-        private IDictionary<int, IIgnitable> _igniteableEnteredDictionary = new Dictionary<int, IIgnitable>();
+        private IDictionary<int, IIgnitable> _ignitableEnteredDictionary = new Dictionary<int, IIgnitable>();
         private IDictionary<int, IDestructible> _destructibleEnteredDictionary = new Dictionary<int, IDestructible>();
         private IDictionary<int, IFlammable> _flammableEnteredDictionary = new Dictionary<int, IFlammable>();
 
@@ -48,9 +48,9 @@ namespace FireworksMania.Props
         private void OnTriggerEnter(Collider other)
         {
             var ignitableComponent = other.GetComponent<IIgnitable>();
-            if (ignitableComponent != null && !_igniteableEnteredDictionary.ContainsKey(other.GetInstanceID()))
+            if (ignitableComponent != null && !_ignitableEnteredDictionary.ContainsKey(other.GetInstanceID()))
             {
-                _igniteableEnteredDictionary.Add(other.GetInstanceID(), ignitableComponent);
+                _ignitableEnteredDictionary.Add(other.GetInstanceID(), ignitableComponent);
             }
 
             var destructibleComponent = other.GetComponent<IDestructible>();
@@ -59,18 +59,18 @@ namespace FireworksMania.Props
                 _destructibleEnteredDictionary.Add(other.GetInstanceID(), destructibleComponent);
             }
 
-            var flamableComponent = other.GetComponent<IFlammable>();
-            if (flamableComponent != null && !_flammableEnteredDictionary.ContainsKey(other.GetInstanceID()))
+            var flammableComponent = other.GetComponent<IFlammable>();
+            if (flammableComponent != null && !_flammableEnteredDictionary.ContainsKey(other.GetInstanceID()))
             {
-                _flammableEnteredDictionary.Add(other.GetInstanceID(), flamableComponent);
+                _flammableEnteredDictionary.Add(other.GetInstanceID(), flammableComponent);
             }
         }
 
         private void OnTriggerExit(Collider other)
         {
-            if (_igniteableEnteredDictionary.ContainsKey(other.GetInstanceID()))
+            if (_ignitableEnteredDictionary.ContainsKey(other.GetInstanceID()))
             {
-                _igniteableEnteredDictionary.Remove(other.GetInstanceID());
+                _ignitableEnteredDictionary.Remove(other.GetInstanceID());
             }
 
             if (_destructibleEnteredDictionary.ContainsKey(other.GetInstanceID()))
@@ -86,15 +86,15 @@ namespace FireworksMania.Props
 
         void Update()
         {
-            foreach (var key in _igniteableEnteredDictionary.Keys.ToList())
+            foreach (var key in _ignitableEnteredDictionary.Keys.ToList())
             {
-                if (_igniteableEnteredDictionary[key].Equals(null))
+                if (_ignitableEnteredDictionary[key].Equals(null))
                 {
-                    _igniteableEnteredDictionary.Remove(key);
+                    _ignitableEnteredDictionary.Remove(key);
                     continue;
                 }
 
-                _igniteableEnteredDictionary[key].Ignite(50 * Time.deltaTime);
+                _ignitableEnteredDictionary[key].Ignite(50 * Time.deltaTime);
             }
 
             foreach (var key in _destructibleEnteredDictionary.Keys.ToList())

@@ -54,7 +54,7 @@ namespace FireworksMania.Props
 
             for (int i = 0; i < numberOfFirePositions; i++)
             {
-                Vector3 randomPosition = GetRandomPointInsideCollider(meshRenderer);  // Get a random position within the bounds
+                Vector3 randomPosition = GetRandomPointInsideBounds(meshRenderer);  // Get a random position within the bounds
                 GameObject firePositionObject = new GameObject("FirePosition");
                 firePositionObject.transform.position = randomPosition;
                 firePositionObject.transform.SetParent(transform);  // Parent the generated position to the object
@@ -63,7 +63,7 @@ namespace FireworksMania.Props
             return firePositions;
         }
 
-        private Vector3 GetRandomPointInsideCollider(MeshRenderer meshRenderer)
+        private Vector3 GetRandomPointInsideBounds(MeshRenderer meshRenderer)
         {
             Bounds bounds = meshRenderer.bounds;
             Vector3 extents = bounds.size / 2;  // Half-size of the bounding box
