@@ -190,10 +190,10 @@ namespace FireworksMania.UI
                 return;
             }
 
-            var interactable = eventArgs.GameObject.GetComponent<IHaveObjectInfo>();
-            if (interactable != null)
+            var objectInfo = eventArgs.GameObject.GetComponent<IHaveObjectInfo>();
+            if (objectInfo != null)
             {
-                _objectInfoLabel.text = interactable.Name;
+                _objectInfoLabel.text = objectInfo.Name;
                 _objectInfoView.Show(false);
             }
             else

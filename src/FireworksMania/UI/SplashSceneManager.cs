@@ -8,10 +8,10 @@ namespace FireworksMania.UI
     {
         private void Start()
         {
-            Invoke(nameof(LoadInitializerScene), 6f);
+            Invoke(nameof(LoadMainMenuScene), 6f);
         }
 
-        private void LoadInitializerScene()
+        private void LoadMainMenuScene()
         {
             Messenger.Broadcast(new MessengerEventLoadScene("MainMenu", false));
         }

@@ -39,7 +39,7 @@ namespace FireworksMania.UI.Inventory
                 Debug.LogError($"Missing {nameof(_blueprintFileList)} gameobject", this);
             }
 
-            _blueprintFileList.OnSelected += btn => OnBlueprintFileListButtonSelectedAsync(btn);
+            _blueprintFileList.OnSelected += btn => OnBlueprintFileListButtonSelected(btn);
             _cancellationToken = this.GetCancellationTokenOnDestroy();
 
             Messenger.AddListener<MessengerEventPlayerSpawned>(PlayerSpawned);
@@ -59,7 +59,7 @@ namespace FireworksMania.UI.Inventory
             RefreshBlueprintList();
         }
 
-        private void OnBlueprintFileListButtonSelectedAsync(BlueprintListItemButton button)
+        private void OnBlueprintFileListButtonSelected(BlueprintListItemButton button)
         {
             _selectedBlueprintButton = button;
         }

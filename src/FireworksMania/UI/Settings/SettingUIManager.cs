@@ -40,8 +40,8 @@ namespace FireworksMania.UI.Settings
         private int _selectedResolutionIndex;
         private Resolution[] _resolutions;
 
-        private string _masterVolumeMixerName = "MasterVolume";
-        private string _ambientVolumeMixerName = "AmbientVolume";
+        private string _masterVolumeParameterName = "MasterVolume";
+        private string _ambientVolumeParameterName = "AmbientVolume";
 
         private bool _selectedIsFullscreen = true;
 
@@ -89,14 +89,14 @@ namespace FireworksMania.UI.Settings
         {
             float currentMasterVolume = GlobalSettings.MasterVolume;
             MasterVolumeSlider.value = currentMasterVolume;
-            SetVolumeOnAudioMixer(currentMasterVolume, _masterVolumeMixerName);
+            SetVolumeOnAudioMixer(currentMasterVolume, _masterVolumeParameterName);
         }
 
         private void SetupAmbientAudioSlider()
         {
             float currentAmbientVolume = GlobalSettings.AmbientVolume;
             AmbientVolumeSlider.value = currentAmbientVolume;
-            SetVolumeOnAudioMixer(currentAmbientVolume, _ambientVolumeMixerName);
+            SetVolumeOnAudioMixer(currentAmbientVolume, _ambientVolumeParameterName);
         }
 
         private void RefreshMouseInvertYToggle()
@@ -111,8 +111,7 @@ namespace FireworksMania.UI.Settings
 
         private void RefreshResolutionDropdown()
         {
-            var currentIndex = GetCurrentResolutionIndex();
-            ResolutionDropDown.value = currentIndex;
+            ResolutionDropDown.value = GetCurrentResolutionIndex();
         }
 
         private void RefreshFullscreenToggle()
@@ -199,15 +198,15 @@ namespace FireworksMania.UI.Settings
         private void SetupQualityDropDown()
         {
             QualityDropDown.ClearOptions();
-            List<TMP_Dropdown.OptionData> customOptions = new List<TMP_Dropdown.OptionData>();
+            List<TMP_Dropdown.OptionData> qualityOptions = new List<TMP_Dropdown.OptionData>();
             var qualityLevels = QualitySettings.names;
 
             for (var i = 0; i < qualityLevels.Length; i++)
             {
-                customOptions.Add(new TMP_Dropdown.OptionData(qualityLevels[i]));
+                qualityOptions.Add(new TMP_Dropdown.OptionData(qualityLevels[i]));
             }
 
-            QualityDropDown.options = customOptions;
+            QualityDropDown.options = qualityOptions;
 
             QualityDropDown.onValueChanged.AddListener(delegate (int index)
             {
@@ -232,7 +231,7 @@ namespace FireworksMania.UI.Settings
             ApplyMasterAudioVolume();
             ApplyAmbientAudioVolume();
             ApplyAutoDespawnFireworks();
-            ApplyExplosionHysicsForces();
+            ApplyExplosionPhysicsForces();
             ApplyIgnitionForces();
             ApplyCameraShake();
 
@@ -251,7 +250,7 @@ namespace FireworksMania.UI.Settings
             GlobalSettings.EnableCameraShake = EnableCameraShakeToggle.isOn;
         }
 
-        private void ApplyExplosionHysicsForces()
+        private void ApplyExplosionPhysicsForces()
         {
             GlobalSettings.EnableExplosionPhysicsForces = EnableExplosionPhysicsForcesToggle.isOn;
         }
@@ -327,18 +326,18 @@ namespace FireworksMania.UI.Settings
         private void ApplyMasterAudioVolume()
         {
             GlobalSettings.MasterVolume = MasterVolumeSlider.value;
-            SetVolumeOnAudioMixer(MasterVolumeSlider.value, _masterVolumeMixerName);
+            SetVolumeOnAudioMixer(MasterVolumeSlider.value, _masterVolumeParameterName);
         }
 
         private void ApplyAmbientAudioVolume()
         {
             GlobalSettings.AmbientVolume = AmbientVolumeSlider.value;
-            SetVolumeOnAudioMixer(AmbientVolumeSlider.value, _ambientVolumeMixerName);
+            SetVolumeOnAudioMixer(AmbientVolumeSlider.value, _ambientVolumeParameterName);
         }
 
-        private void SetVolumeOnAudioMixer(float volumeAsRawFloat, string mixerName)
+        private void SetVolumeOnAudioMixer(float volumeAsRawFloat, string parameterName)
         {
-            MasterAudioMixer.SetFloat(mixerName, Mathf.Log10(volumeAsRawFloat) * 20);
+            MasterAudioMixer.SetFloat(parameterName, Mathf.Log10(volumeAsRawFloat) * 20);
         }
     }
 }
