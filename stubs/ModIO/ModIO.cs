@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace ModIO
 {
@@ -60,15 +61,10 @@ namespace ModIO
         }
     }
 
-    public class DownloadRequest
-    {
-        public float downloadProgress;
-    }
-
     public class FileDownloadInfo
     {
         public bool isDone;
-        public DownloadRequest request = new DownloadRequest();
+        public UnityWebRequest request = new UnityWebRequest();
     }
 
     public static class DownloadClient

@@ -1,4 +1,4 @@
-// Stand-in for small Unity parts: legacy Analytics (records events), Profiler (no-op), FormerlySerializedAs.
+// Stand-in for small Unity parts: legacy Analytics (records events), Profiler (no-op), FormerlySerializedAs, UnityWebRequest (its progress).
 using System;
 using System.Collections.Generic;
 
@@ -39,5 +39,13 @@ namespace UnityEngine.Serialization
     {
         public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
         public string oldName { get; }
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest
+    {
+        public float downloadProgress;
     }
 }

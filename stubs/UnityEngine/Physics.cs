@@ -296,9 +296,7 @@ namespace UnityEngine
                 return false;
             }
             distance = tMin;
-            var n = Vector3.zero;
-            n[axis] = dir[axis] > 0f ? -1f : 1f;
-            normal = n;
+            normal[axis] = dir[axis] > 0f ? -1f : 1f;
             return true;
         }
     }

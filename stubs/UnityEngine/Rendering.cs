@@ -164,7 +164,7 @@ namespace UnityEngine
         [SerializeField] private float _startLifetime;
         [SerializeField] private bool _externalForcesEnabled;
         [SerializeField] private float _externalForcesMultiplier = 1f;
-        [SerializeField] private LayerMask _externalForcesInfluenceMask = ~0;
+        [SerializeField] private LayerMask _externalForcesInfluenceMask = Physics.AllLayers;
         [NonSerialized] private float _time;
         [NonSerialized] private bool _playing;
         [NonSerialized] private float _aliveUntil;

@@ -85,8 +85,8 @@ namespace UnityEngine
             {
                 position = pos;
                 rotation = rot;
-                var ps = newParent is null ? Vector3.one : newParent.lossyScale;
-                m_LocalScale = new Vector3(ps.x == 0 ? scale.x : scale.x / ps.x, ps.y == 0 ? scale.y : scale.y / ps.y, ps.z == 0 ? scale.z : scale.z / ps.z);
+                var parentScale = newParent is null ? Vector3.one : newParent.lossyScale;
+                m_LocalScale = new Vector3(parentScale.x == 0 ? scale.x : scale.x / parentScale.x, parentScale.y == 0 ? scale.y : scale.y / parentScale.y, parentScale.z == 0 ? scale.z : scale.z / parentScale.z);
             }
             var isActive = go.IsLive && go.activeInHierarchy;
             if (!wasActive && isActive) Engine.Activate(go);
