@@ -74,7 +74,7 @@ namespace FireworksMania.Tests
             var fireworks = Fireworks();
             var rocket = Spawn(A);
             var page = BlueprintPage();
-            Broadcast("MessengerEventPlayerSpawned", Player());
+            Core.Messaging.Messenger.Broadcast(new MessengerEventPlayerSpawned(Player()));
             SaveAs(page, "");
             SaveAs(page, "one");
             rocket.transform.position = B;

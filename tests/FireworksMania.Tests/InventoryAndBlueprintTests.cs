@@ -177,11 +177,6 @@ namespace FireworksMania.Tests
             return player;
         }
 
-        private static System.Type Event(string name) => typeof(Player).Assembly.GetType("FireworksMania.Common." + name);
-
-        private static void Broadcast(string type, params object[] args) => typeof(Messenger).GetMethod("Broadcast").MakeGenericMethod(Event(type))
-            .Invoke(null, new[] { System.Activator.CreateInstance(Event(type), args) });
-
-        private static string ItemId(object message) => ((BaseEntityDefinition)message.GetType().GetProperty("Item").GetValue(message)).Id;
+        private static string ItemId(object message) => ((MessengerEventSpawnToolActivate)message).Item.Id;
     }
 }

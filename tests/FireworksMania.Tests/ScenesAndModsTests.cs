@@ -143,7 +143,7 @@ namespace FireworksMania.Tests
             return button;
         }
 
-        private List<(string, float)> LoadPark() => Load(Button(new MapData(new BuildInMapData(_park))).LoadMap);
+        private List<(string Text, float Value)> LoadPark() => Load(Button(new MapData(new BuildInMapData(_park))).LoadMap);
 
         private MapSelectionButton[] Refresh(bool closedWhileLoading = false)
         {
@@ -238,7 +238,7 @@ namespace FireworksMania.Tests
             Assert.Equal("Park", Active);
             Assert.False(IsLoaded("MapEssentials") || IsLoaded("Loading"));
             var shown = new[] { "Loading 'MapEssentials'", "Loading 'Park'", "Initializing...", "Initializing environment..." };
-            Assert.Equal(shown, seen.Select(s => s.Item1).Distinct().Where(shown.Contains));
+            Assert.Equal(shown, seen.Select(s => s.Text).Distinct().Where(shown.Contains));
             var catcher = Object.FindObjectOfType<ObjectCatcher>();
             Assert.Equal(("Park", -50f), (catcher.gameObject.scene.name, catcher.transform.position.y));
             Assert.Equal(1, Object.FindObjectOfType<Probe>().Initialized);
@@ -249,7 +249,7 @@ namespace FireworksMania.Tests
             var player = Object.FindObjectOfType<Player>();
             Assert.Equal("Park", player.gameObject.scene.name);
             Assert.True(player.Camera.enabled);
-            Assert.Same(player, _spawned.Single().GetType().GetProperty("Player").GetValue(_spawned[0]));
+            Assert.Same(player, ((MessengerEventPlayerSpawned)_spawned.Single()).Player);
             Assert.Equal("Park", _heard.OfType<MessengerEventLoadSceneCompleted>().Single().SceneName);
         }
 

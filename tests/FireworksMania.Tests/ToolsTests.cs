@@ -33,8 +33,8 @@ namespace FireworksMania.Tests
         private Camera _cam;
         private Transform _player, _tip, _arm, _hold;
         private OutlineEffect _outline;
-        private FireworksManager _fm;
-        private ToolsManager _tm;
+        private FireworksManager _fireworksManager;
+        private ToolsManager _toolsManager;
         private BaseTool[] _tools;
         private UseTool _use;
         private PickUpTool _pick;
@@ -50,19 +50,19 @@ namespace FireworksMania.Tests
         // The player prefab's tool holder, with the scene's InputManager, audio, Enviro and FireworksManager.
         private void Player()
         {
-            var im = Build("InputManager");
-            Add<InputManager>(im);
-            im.SetActive(true);
+            var inputObject = Build("InputManager");
+            Add<InputManager>(inputObject);
+            inputObject.SetActive(true);
             var audio = Build("MasterAudio");
             Add<MasterAudioManager>(audio, ("_fallBackAudioListener", Add<AudioListener>(audio)));
             audio.SetActive(true);
             var env = Build("Enviro");
             Add<EnviroManager>(env);
             env.SetActive(true);
-            var fm = Build("FireworksManager");
-            Add<BlueprintManager>(fm, ("_spawnEffectPrefab", Engine.CreatePrefab("SpawnEffect")), ("_entityDefinitionDatabase", Asset<EntityDefinitionDatabase>()));
-            _fm = Add<FireworksManager>(fm);
-            fm.SetActive(true);
+            var fireworksObject = Build("FireworksManager");
+            Add<BlueprintManager>(fireworksObject, ("_spawnEffectPrefab", Engine.CreatePrefab("SpawnEffect")), ("_entityDefinitionDatabase", Asset<EntityDefinitionDatabase>()));
+            _fireworksManager = Add<FireworksManager>(fireworksObject);
+            fireworksObject.SetActive(true);
             TooltipMetadata.OnTooltipShown += t => _shown.Add(t.name);
             TooltipMetadata.OnTooltipHidden += t => _shown.Remove(t.name);
             Listen<MessengerEventPlayerLookAtObject>(_sent);
@@ -76,7 +76,7 @@ namespace FireworksMania.Tests
             _cam = Add<Camera>(camGo);
             _outline = Add<OutlineEffect>(camGo);
             Add<LookingAtGameObject>(camGo, ("_camera", _cam), ("_mask", 1));
-            var hl = Add<ObjectHighlighter>(camGo, ("_outlineEffect", _outline));
+            var highlighter = Add<ObjectHighlighter>(camGo, ("_outlineEffect", _outline));
             Add<ZoomTool>(camGo, ("_playerCamera", _cam));
             _hold = Child("Hold", camGo.transform, 1.5f).transform;
             _pickup = Add<ObjectPickup>(camGo, ("_camera", _cam), ("_playerTransform", _player), ("_holdPosition", _hold), ("_holdLayerMask", 4));
@@ -85,50 +85,50 @@ namespace FireworksMania.Tests
             GameObject T(string name) => Child(name, holder.transform);
             var mat = new Material((Shader)null);
 
-            var ig = T("IgniteTool");
-            var torch = Child("Torch", ig.transform);
+            var igniteObject = T("IgniteTool");
+            var torch = Child("Torch", igniteObject.transform);
             _torchFx = Add<ParticleSystem>(Child("Flame", torch.transform));
             _torch = Add<TorchTool>(torch, ("_torchEffect", _torchFx), ("_torchIgnitionPoint", Child("Point", torch.transform, 0.2f).transform),
                 ("_torchBeginSound", "TorchBegin"), ("_torchOnSound", "TorchOn"), ("_torchEndSound", "TorchEnd"));
-            var ignite = Add<IgniteTool>(ig, ("_activeTorchTool", _torch), ("_objectHighlighter", hl), ("IgniteToolTip", Tip("Ignite")));
+            var ignite = Add<IgniteTool>(igniteObject, ("_activeTorchTool", _torch), ("_objectHighlighter", highlighter), ("IgniteToolTip", Tip("Ignite")));
 
-            var fu = T("FuseTool");
-            _fuseText = Add<TextMeshPro>(Child("Text", fu.transform));
-            _tip = Child("Tip", fu.transform, 0.1f).transform;
-            _fuseLine = Add<LineRenderer>(fu);
+            var fuseObject = T("FuseTool");
+            _fuseText = Add<TextMeshPro>(Child("Text", fuseObject.transform));
+            _tip = Child("Tip", fuseObject.transform, 0.1f).transform;
+            _fuseLine = Add<LineRenderer>(fuseObject);
             var strip = Engine.CreatePrefab("FuseConnection");
             FuseConnectionMetadata Type(string n, float rate) => Asset<FuseConnectionMetadata>(("_typeName", n), ("_burnRateInMeterPerSecond", rate), ("_material", mat));
-            var fuse = Add<FuseConnectionTool>(fu, ("_fuseTypeText", _fuseText), ("_fuseConnectionStripSound", "Strip"), ("_fuseTypeSelectedSound", "FuseType"),
-                ("_fuseConnectionPointAtTool", _tip), ("_objectHighlighter", hl), ("_fuseConnectionPrefab", Add<FuseConnection>(strip)),
+            var fuse = Add<FuseConnectionTool>(fuseObject, ("_fuseTypeText", _fuseText), ("_fuseConnectionStripSound", "Strip"), ("_fuseTypeSelectedSound", "FuseType"),
+                ("_fuseConnectionPointAtTool", _tip), ("_objectHighlighter", highlighter), ("_fuseConnectionPrefab", Add<FuseConnection>(strip)),
                 ("_fuseConnectionTypes", new[] { Type("Slow", 2f), Type("Fast", 8f) }), ("_fuseToToolLineRenderer", _fuseLine),
                 ("_toolTipRenderer", Add<MeshRenderer>(_tip.gameObject)), ("BeginConnectFuseTooltip", Tip("Begin")),
                 ("CancelConnectFuseTooltip", Tip("Cancel")), ("DetachConnectedFusesToolTip", Tip("Detach")), ("SwitchFuseTypeToolTip", Tip("Switch")));
 
-            var eraser = Add<EraserTool>(T("Eraser"), ("_objectHighlighter", hl), ("_eraserSound", "Erase"), ("RemoveObjectTooltip", Tip("Remove")));
-            var dn = T("DayNight");
-            _arm = Child("Arm", dn.transform).transform;
-            _timeText = Add<TextMeshPro>(dn);
-            var dayNight = Add<DayNightTimeTool>(dn, ("_watchArm", _arm), ("_text", _timeText), ("_speedModifySound", "Speed"), ("_modifyDayNightTimeToolTip", Tip("DayNight")));
+            var eraser = Add<EraserTool>(T("Eraser"), ("_objectHighlighter", highlighter), ("_eraserSound", "Erase"), ("RemoveObjectTooltip", Tip("Remove")));
+            var dayNightObject = T("DayNight");
+            _arm = Child("Arm", dayNightObject.transform).transform;
+            _timeText = Add<TextMeshPro>(dayNightObject);
+            var dayNight = Add<DayNightTimeTool>(dayNightObject, ("_watchArm", _arm), ("_text", _timeText), ("_speedModifySound", "Speed"), ("_modifyDayNightTimeToolTip", Tip("DayNight")));
 
-            _use = Add<UseTool>(T("Use"), ("_objectHighlighter", hl), ("_tooltipUse", Tip("Use")));
+            _use = Add<UseTool>(T("Use"), ("_objectHighlighter", highlighter), ("_tooltipUse", Tip("Use")));
             _pick = Add<PickUpTool>(T("PickUp"), ("_objectPickup", _pickup), ("_igniteTool", ignite), ("_tooltipIgnite", Tip("PickIgnite")),
                 ("_tooltipThrow", Tip("Throw")), ("_tooltipPickup", Tip("PickUp")), ("_tooltipBeginRotate", Tip("BeginRotate")), ("_tooltipRotate", Tip("Rotate")));
 
-            var sp = T("Spawn");
-            var beam = Add<Laserbeam>(Child("Beam", sp.transform), ("_attachEffectPrefab", Engine.CreatePrefab("Attach")));
+            var spawnObject = T("Spawn");
+            var beam = Add<Laserbeam>(Child("Beam", spawnObject.transform), ("_attachEffectPrefab", Engine.CreatePrefab("Attach")));
             beam.GetComponent<LineRenderer>().material = mat;
-            Add<LaserPointer>(sp, ("_laserbeam", beam), ("_placementMarker", Add<PlacementMarker>(Child("Marker", sp.transform), ("_lineMaterial", mat))));
-            _spawn = Add<SpawnTool>(sp, ("_camera", _cam), ("_spawnPlaceholderEffectMaterial", mat), ("_defaultSpawnSound", "Spawn"),
+            Add<LaserPointer>(spawnObject, ("_laserbeam", beam), ("_placementMarker", Add<PlacementMarker>(Child("Marker", spawnObject.transform), ("_lineMaterial", mat))));
+            _spawn = Add<SpawnTool>(spawnObject, ("_camera", _cam), ("_spawnPlaceholderEffectMaterial", mat), ("_defaultSpawnSound", "Spawn"),
                 ("_freezeSpawnSound", "SpawnFrozen"), ("SpawnNormalToolTip", Tip("SpawnNormal")), ("SpawnFrozenToolTip", Tip("SpawnFrozen")));
 
-            var fl = T("Flashlight");
-            var lamp = Child("Lamp", fl.transform);
+            var flashlightObject = T("Flashlight");
+            var lamp = Child("Lamp", flashlightObject.transform);
             _light = Add<Light>(lamp);
             var flashlight = Add<Flashlight>(lamp, ("_light", _light), ("_switchOnSound", "LightOn"), ("_switchOffSound", "LightOff"), ("_switch", Child("Switch", lamp.transform).transform));
-            _flash = Add<FlashlightTool>(fl, ("_flashlight", flashlight), ("TurnOnToolTip", Tip("TurnOn")), ("TurnOffToolTip", Tip("TurnOff")));
+            _flash = Add<FlashlightTool>(flashlightObject, ("_flashlight", flashlight), ("TurnOnToolTip", Tip("TurnOn")), ("TurnOffToolTip", Tip("TurnOff")));
 
             _tools = new BaseTool[] { Add<PhysicsTool>(T("Physics")), ignite, fuse, eraser, dayNight };
-            _tm = Add<ToolsManager>(holder, ("_useTool", _use), ("_pickUpTool", _pick), ("_spawnerTool", _spawn), ("_flashlightTool", _flash), ("_toolItems", _tools));
+            _toolsManager = Add<ToolsManager>(holder, ("_useTool", _use), ("_pickUpTool", _pick), ("_spawnerTool", _spawn), ("_flashlightTool", _flash), ("_toolItems", _tools));
             root.SetActive(true);
             Engine.RunFrames(1);
         }
@@ -276,7 +276,7 @@ namespace FireworksMania.Tests
             return (fuse, point);
         }
 
-        private FuseConnection[] Connections() => _fm.GetComponentsInChildren<FuseConnection>();
+        private FuseConnection[] Connections() => _fireworksManager.GetComponentsInChildren<FuseConnection>();
 
         [Fact]
         public void PressingFuseAThenFuseBConnectsThemOnceAndTheFlameRunsAtTheTypesRate()
@@ -450,7 +450,7 @@ namespace FireworksMania.Tests
             Assert.True(_spawn.GetComponentInChildren<PlacementMarker>().HaveTarget);
             Tap("Player/PrimaryAction");
             Tap("Player/SecondaryAction");
-            var spawned = _fm.GetComponentsInChildren<Rigidbody>();
+            var spawned = _fireworksManager.GetComponentsInChildren<Rigidbody>();
             Assert.Equal(new[] { false, true }, spawned.Select(r => r.isKinematic));
             Assert.True(Played("Spawn") && Played("SpawnFrozen"));
             Select(Item.IgniteTool);
@@ -494,7 +494,7 @@ namespace FireworksMania.Tests
         public void ToolsBobWhileThePlayerMovesAndSettleWhenItStops()
         {
             Player();
-            var tools = _tm.transform;
+            var tools = _toolsManager.transform;
             var rest = tools.localPosition;
             var most = 0f;
             for (var i = 0; i < 50; i++)
